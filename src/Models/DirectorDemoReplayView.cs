@@ -1,0 +1,46 @@
+using System.Text.Json.Serialization;
+
+namespace OpenSteam.Models;
+
+internal sealed class DirectorDemoReplayView
+{
+    [JsonPropertyName("matchId")]
+    public long? MatchId { get; set; }
+
+    [JsonPropertyName("demoRecordMode")]
+    public string? DemoRecordMode { get; set; }
+
+    [JsonPropertyName("maps")]
+    public List<DirectorDemoMapView>? Maps { get; set; }
+}
+
+internal sealed class DirectorDemoMapView
+{
+    [JsonPropertyName("mapIndex")]
+    public int? MapIndex { get; set; }
+
+    [JsonPropertyName("mapName")]
+    public string? MapName { get; set; }
+
+    [JsonPropertyName("scoreA")]
+    public int? ScoreA { get; set; }
+
+    [JsonPropertyName("scoreB")]
+    public int? ScoreB { get; set; }
+
+    /// <summary>
+    /// A missing hasWholeDemo field deserializes as false, since this property is not nullable.
+    /// </summary>
+    [JsonPropertyName("hasWholeDemo")]
+    public bool HasWholeDemo { get; set; }
+
+    /// <summary>
+    /// Sent separately from the rounds list, so it can differ from Rounds.Count or be present when
+    /// Rounds is null.
+    /// </summary>
+    [JsonPropertyName("roundCount")]
+    public int? RoundCount { get; set; }
+
+    [JsonPropertyName("rounds")]
+    public List<DirectorDemoRoundView>? Rounds { get; set; }
+}

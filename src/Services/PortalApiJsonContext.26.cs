@@ -1,0 +1,122 @@
+using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using OpenSteam.Models;
+
+namespace OpenSteam.Services
+{
+    // Source-generated metadata for every type the portal API sends or receives, so JSON handling
+    // keeps working when the app is trimmed and cannot fall back to reflection. The Web defaults
+    // give camelCase property names, case-insensitive matching on read, and numbers accepted when
+    // quoted as strings. Any type passed directly to the serializer must be listed here, including
+    // constructed collections such as List<PortalMatchSummary> or Dictionary<string,
+    // List<PortalAward>>. Listing only the element type does not cover the list itself. Types
+    // reached only through a listed type's properties are picked up by the generator. Asking this
+    // context for a type it has no metadata for fails at runtime, not at build time, so each new
+    // request body or response shape needs its own attribute line. Renaming a type or moving it
+    // out of OpenSteam.Models also requires updating this list. The class must stay partial
+    // because the generator emits the other half, including the typed properties used to look up
+    // each shape.
+    [JsonSourceGenerationOptions(JsonSerializerDefaults.Web)]
+    [JsonSerializable(typeof(PortalLoginResponse))]
+    [JsonSerializable(typeof(PortalUserProfile))]
+    [JsonSerializable(typeof(CaptchaGenData))]
+    [JsonSerializable(typeof(SmsSendRequestBody))]
+    [JsonSerializable(typeof(PortalLoginRequestBody))]
+    [JsonSerializable(typeof(SteamLoginBeginDto))]
+    [JsonSerializable(typeof(SteamLoginCompleteRequestBody))]
+    [JsonSerializable(typeof(SteamLoginPollDto))]
+    [JsonSerializable(typeof(SteamQuickLoginRequestBody))]
+    [JsonSerializable(typeof(SteamDeviceBeginRequestBody))]
+    [JsonSerializable(typeof(SteamDeviceConfirmRequestBody))]
+    [JsonSerializable(typeof(SteamDeviceLoginDto))]
+    [JsonSerializable(typeof(BindPhoneRequestBody))]
+    [JsonSerializable(typeof(PortalTeamDetail))]
+    [JsonSerializable(typeof(PortalPlayerSummary))]
+    [JsonSerializable(typeof(PortalTournamentDetail))]
+    [JsonSerializable(typeof(PortalTournamentStageSummary))]
+    [JsonSerializable(typeof(List<PortalPlayerSummary>))]
+    [JsonSerializable(typeof(List<PortalTournamentStageSummary>))]
+    [JsonSerializable(typeof(PortalBootstrap))]
+    [JsonSerializable(typeof(PortalBanner))]
+    [JsonSerializable(typeof(PortalLiveChannel))]
+    [JsonSerializable(typeof(List<PortalLiveChannel>))]
+    [JsonSerializable(typeof(PortalTournamentSummary))]
+    [JsonSerializable(typeof(PortalMatchSummary))]
+    [JsonSerializable(typeof(List<PortalMatchSummary>))]
+    [JsonSerializable(typeof(PortalMatchMapSummary))]
+    [JsonSerializable(typeof(List<PortalMatchMapSummary>))]
+    [JsonSerializable(typeof(List<string>))]
+    [JsonSerializable(typeof(PortalMatchLiveScore))]
+    [JsonSerializable(typeof(PortalTeamStanding))]
+    [JsonSerializable(typeof(TrtcCredentials))]
+    [JsonSerializable(typeof(SteamIdentityVerifyRequestBody))]
+    [JsonSerializable(typeof(SteamBindRequestBody))]
+    [JsonSerializable(typeof(SteamIdentityVerifyResult))]
+    [JsonSerializable(typeof(MatchPrepareVerifyRequestBody))]
+    [JsonSerializable(typeof(MatchPrepareVerifyResult))]
+    [JsonSerializable(typeof(IntegrityProbeReportBody))]
+    [JsonSerializable(typeof(IntegrityProbeSignatureBundle))]
+    [JsonSerializable(typeof(Dictionary<string, string>))]
+    [JsonSerializable(typeof(MatchConnectInfo))]
+    [JsonSerializable(typeof(MatchBpState))]
+    [JsonSerializable(typeof(MatchBpPresence))]
+    [JsonSerializable(typeof(MatchBpCurrentStep))]
+    [JsonSerializable(typeof(MatchBpPickedMap))]
+    [JsonSerializable(typeof(List<MatchBpPickedMap>))]
+    [JsonSerializable(typeof(MatchBpActionRequestBody))]
+    [JsonSerializable(typeof(MatchBpPresenceRequestBody))]
+    [JsonSerializable(typeof(MatchBpWsEnvelope))]
+    [JsonSerializable(typeof(PortalMatchPlayerStat))]
+    [JsonSerializable(typeof(List<PortalMatchPlayerStat>))]
+    [JsonSerializable(typeof(PortalMatchMapStat))]
+    [JsonSerializable(typeof(List<PortalMatchMapStat>))]
+    [JsonSerializable(typeof(PortalAward))]
+    [JsonSerializable(typeof(List<PortalAward>))]
+    [JsonSerializable(typeof(PortalMatchAwardsBundle))]
+    [JsonSerializable(typeof(Dictionary<string, List<PortalAward>>))]
+    [JsonSerializable(typeof(PortalPlayerProfile))]
+    [JsonSerializable(typeof(PortalPlayerHonor))]
+    [JsonSerializable(typeof(List<PortalPlayerHonor>))]
+    [JsonSerializable(typeof(PortalTeamHonor))]
+    [JsonSerializable(typeof(List<PortalTeamHonor>))]
+    [JsonSerializable(typeof(PortalSeasonPlayerStat))]
+    [JsonSerializable(typeof(List<PortalSeasonPlayerStat>))]
+    [JsonSerializable(typeof(List<PortalTeamStanding>))]
+    [JsonSerializable(typeof(PortalPrizeBundle))]
+    [JsonSerializable(typeof(PortalPrizePoolSummary))]
+    [JsonSerializable(typeof(PortalPrizeTier))]
+    [JsonSerializable(typeof(List<PortalPrizeTier>))]
+    [JsonSerializable(typeof(PortalPrizeTierReward))]
+    [JsonSerializable(typeof(List<PortalPrizeTierReward>))]
+    [JsonSerializable(typeof(PortalPrizeWinner))]
+    [JsonSerializable(typeof(List<PortalPrizeWinner>))]
+    [JsonSerializable(typeof(PortalNewsArticle))]
+    [JsonSerializable(typeof(List<PortalNewsArticle>))]
+    [JsonSerializable(typeof(PortalMeRegistration))]
+    [JsonSerializable(typeof(List<PortalMeRegistration>))]
+    [JsonSerializable(typeof(PortalMeNotification))]
+    [JsonSerializable(typeof(List<PortalMeNotification>))]
+    [JsonSerializable(typeof(PortalMeReward))]
+    [JsonSerializable(typeof(List<PortalMeReward>))]
+    [JsonSerializable(typeof(PortalUpdateProfileRequestBody))]
+    [JsonSerializable(typeof(PortalRegistrationSubmitResult))]
+    [JsonSerializable(typeof(PortalCreateTeamRequestBody))]
+    [JsonSerializable(typeof(PortalUpdateTeamRequestBody))]
+    [JsonSerializable(typeof(PortalJoinTeamRequestBody))]
+    [JsonSerializable(typeof(PortalVerifyInviteRequestBody))]
+    [JsonSerializable(typeof(PortalVerifyInviteResult))]
+    [JsonSerializable(typeof(PortalTransferCaptainRequestBody))]
+    [JsonSerializable(typeof(PortalUpdateMemberRoleRequestBody))]
+    [JsonSerializable(typeof(StudentVerifyStatus))]
+    [JsonSerializable(typeof(StudentVerifySubmitRequestBody))]
+    [JsonSerializable(typeof(PortalBracketRound))]
+    [JsonSerializable(typeof(List<PortalBracketRound>))]
+    [JsonSerializable(typeof(PortalMapStatLeader))]
+    [JsonSerializable(typeof(List<PortalMapStatLeader>))]
+    [JsonSerializable(typeof(PortalMapOption))]
+    [JsonSerializable(typeof(List<PortalMapOption>))]
+    internal sealed partial class PortalApiJsonContext : JsonSerializerContext
+    {
+    }
+}

@@ -1,0 +1,122 @@
+using OpenSteam.Models;
+using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+namespace OpenSteam.Services;
+
+// Source-generated JSON metadata for every portal DTO the client sends or receives, so
+// serialization needs no runtime reflection and survives trimming and native AOT.
+// JsonSerializerDefaults.Web gives camelCase property names, case-insensitive reading and numbers
+// accepted from quoted strings, so model properties keep PascalCase while the wire stays
+// camelCase. Only types listed here, and types reachable from their properties, get metadata;
+// passing this context with an unlisted root type throws at runtime rather than falling back to
+// reflection. Generic collections are separate root types: List<T> and Dictionary<string, T> need
+// their own entries whenever a response body is a bare array or map, even when T itself is already
+// registered. A new request body or response shape therefore needs an attribute added here before
+// the call that uses it is written. The class must stay partial so the generator can supply the
+// members, and internal sealed keeps it within this assembly.
+[JsonSourceGenerationOptions(JsonSerializerDefaults.Web)]
+// --- 基础 Auth / SteamAccount DTO ---
+[JsonSerializable(typeof(PortalLoginResponse))]
+[JsonSerializable(typeof(PortalUserProfile))]
+[JsonSerializable(typeof(CaptchaGenData))]
+[JsonSerializable(typeof(SmsSendRequestBody))]
+[JsonSerializable(typeof(PortalLoginRequestBody))]
+[JsonSerializable(typeof(SteamLoginBeginDto))]
+[JsonSerializable(typeof(SteamLoginCompleteRequestBody))]
+[JsonSerializable(typeof(SteamLoginPollDto))]
+[JsonSerializable(typeof(SteamQuickLoginRequestBody))]
+[JsonSerializable(typeof(SteamDeviceBeginRequestBody))]
+[JsonSerializable(typeof(SteamDeviceConfirmRequestBody))]
+[JsonSerializable(typeof(SteamDeviceLoginDto))]
+[JsonSerializable(typeof(BindPhoneRequestBody))]
+// --- Portal 数据 DTO ---
+[JsonSerializable(typeof(PortalTeamDetail))]
+[JsonSerializable(typeof(PortalPlayerSummary))]
+[JsonSerializable(typeof(PortalTournamentDetail))]
+[JsonSerializable(typeof(PortalTournamentStageSummary))]
+[JsonSerializable(typeof(List<PortalPlayerSummary>))]
+[JsonSerializable(typeof(List<PortalTournamentStageSummary>))]
+[JsonSerializable(typeof(PortalBootstrap))]
+[JsonSerializable(typeof(PortalBanner))]
+[JsonSerializable(typeof(PortalLiveChannel))]
+[JsonSerializable(typeof(List<PortalLiveChannel>))]
+[JsonSerializable(typeof(PortalTournamentSummary))]
+[JsonSerializable(typeof(PortalMatchSummary))]
+[JsonSerializable(typeof(List<PortalMatchSummary>))]
+[JsonSerializable(typeof(PortalMatchMapSummary))]
+[JsonSerializable(typeof(List<PortalMatchMapSummary>))]
+[JsonSerializable(typeof(List<string>))]
+[JsonSerializable(typeof(PortalMatchLiveScore))]
+[JsonSerializable(typeof(PortalTeamStanding))]
+[JsonSerializable(typeof(TrtcCredentials))]
+[JsonSerializable(typeof(SteamIdentityVerifyRequestBody))]
+[JsonSerializable(typeof(SteamBindRequestBody))]
+[JsonSerializable(typeof(SteamIdentityVerifyResult))]
+[JsonSerializable(typeof(MatchPrepareVerifyRequestBody))]
+[JsonSerializable(typeof(MatchPrepareVerifyResult))]
+[JsonSerializable(typeof(IntegrityProbeReportBody))]
+[JsonSerializable(typeof(IntegrityProbeSignatureBundle))]
+[JsonSerializable(typeof(Dictionary<string, string>))]
+[JsonSerializable(typeof(MatchConnectInfo))]
+[JsonSerializable(typeof(MatchBpState))]
+[JsonSerializable(typeof(MatchBpPresence))]
+[JsonSerializable(typeof(MatchBpCurrentStep))]
+[JsonSerializable(typeof(MatchBpPickedMap))]
+[JsonSerializable(typeof(List<MatchBpPickedMap>))]
+[JsonSerializable(typeof(MatchBpActionRequestBody))]
+[JsonSerializable(typeof(MatchBpPresenceRequestBody))]
+[JsonSerializable(typeof(MatchBpWsEnvelope))]
+[JsonSerializable(typeof(PortalMatchPlayerStat))]
+[JsonSerializable(typeof(List<PortalMatchPlayerStat>))]
+[JsonSerializable(typeof(PortalMatchMapStat))]
+[JsonSerializable(typeof(List<PortalMatchMapStat>))]
+[JsonSerializable(typeof(PortalAward))]
+[JsonSerializable(typeof(List<PortalAward>))]
+[JsonSerializable(typeof(PortalMatchAwardsBundle))]
+[JsonSerializable(typeof(Dictionary<string, List<PortalAward>>))]
+[JsonSerializable(typeof(PortalPlayerProfile))]
+[JsonSerializable(typeof(PortalPlayerHonor))]
+[JsonSerializable(typeof(List<PortalPlayerHonor>))]
+[JsonSerializable(typeof(PortalTeamHonor))]
+[JsonSerializable(typeof(List<PortalTeamHonor>))]
+[JsonSerializable(typeof(PortalSeasonPlayerStat))]
+[JsonSerializable(typeof(List<PortalSeasonPlayerStat>))]
+[JsonSerializable(typeof(List<PortalTeamStanding>))]
+[JsonSerializable(typeof(PortalPrizeBundle))]
+[JsonSerializable(typeof(PortalPrizePoolSummary))]
+[JsonSerializable(typeof(PortalPrizeTier))]
+[JsonSerializable(typeof(List<PortalPrizeTier>))]
+[JsonSerializable(typeof(PortalPrizeTierReward))]
+[JsonSerializable(typeof(List<PortalPrizeTierReward>))]
+[JsonSerializable(typeof(PortalPrizeWinner))]
+[JsonSerializable(typeof(List<PortalPrizeWinner>))]
+[JsonSerializable(typeof(PortalNewsArticle))]
+[JsonSerializable(typeof(List<PortalNewsArticle>))]
+[JsonSerializable(typeof(PortalMeRegistration))]
+[JsonSerializable(typeof(List<PortalMeRegistration>))]
+[JsonSerializable(typeof(PortalMeNotification))]
+[JsonSerializable(typeof(List<PortalMeNotification>))]
+[JsonSerializable(typeof(PortalMeReward))]
+[JsonSerializable(typeof(List<PortalMeReward>))]
+[JsonSerializable(typeof(PortalUpdateProfileRequestBody))]
+[JsonSerializable(typeof(PortalRegistrationSubmitResult))]
+[JsonSerializable(typeof(PortalCreateTeamRequestBody))]
+[JsonSerializable(typeof(PortalUpdateTeamRequestBody))]
+[JsonSerializable(typeof(PortalJoinTeamRequestBody))]
+[JsonSerializable(typeof(PortalVerifyInviteRequestBody))]
+[JsonSerializable(typeof(PortalVerifyInviteResult))]
+[JsonSerializable(typeof(PortalTransferCaptainRequestBody))]
+[JsonSerializable(typeof(PortalUpdateMemberRoleRequestBody))]
+[JsonSerializable(typeof(StudentVerifyStatus))]
+[JsonSerializable(typeof(StudentVerifySubmitRequestBody))]
+[JsonSerializable(typeof(PortalBracketRound))]
+[JsonSerializable(typeof(List<PortalBracketRound>))]
+[JsonSerializable(typeof(PortalMapStatLeader))]
+[JsonSerializable(typeof(List<PortalMapStatLeader>))]
+[JsonSerializable(typeof(PortalMapOption))]
+[JsonSerializable(typeof(List<PortalMapOption>))]
+internal sealed partial class PortalApiJsonContext : JsonSerializerContext
+{
+}
