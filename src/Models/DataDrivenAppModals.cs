@@ -398,3 +398,24 @@ public sealed class PlayerHonorItem
     public Microsoft.UI.Xaml.Visibility TournamentVisibility { get; init; } = Microsoft.UI.Xaml.Visibility.Collapsed;
     public string TournamentLinkText { get; init; } = "";
 }
+
+/// <summary>Team card on Teams and in a tournament's team list.</summary>
+public sealed class TeamListItem
+{
+    public string? TeamId { get; init; }
+    public string Name { get; init; } = "";
+    public string Tag { get; init; } = "";
+    public string Record { get; init; } = "";
+    public BitmapImage? Logo { get; init; }
+}
+
+/// <summary>Standings row on Home.</summary>
+public sealed class HomeStandingItem
+{
+    public string? TeamId { get; init; }
+    public string Rank { get; init; } = "";
+    public string Name { get; init; } = "";
+    public string Record { get; init; } = "";
+    public string Points { get; init; } = "";
+    public BitmapImage? Logo { get; init; }
+}

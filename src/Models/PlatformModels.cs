@@ -13,6 +13,12 @@ public class PortalLoginRequestBody
 
     [JsonPropertyName("clientExtra")]
     public PortalLoginClientExtra? ClientExtra { get; set; }
+
+    [JsonPropertyName("phone")]
+    public string Phone { get; set; } = "";
+
+    [JsonPropertyName("code")]
+    public string Code { get; set; } = "";
 }
 
 /// <summary>
@@ -34,6 +40,8 @@ public class PortalLoginClientExtra
     public bool? LoginLogicV2 { get; set; }
 }
 
+// Built copy: PortalUserProfile.cs (its DeviceToken is read); this one stays unbuilt.
+#if DUPLICATE_MODELS
 public class PortalLoginResponse
 {
     /// <summary>
@@ -61,3 +69,4 @@ public class PortalLoginResponse
     [JsonPropertyName("refreshToken")]
     public string? RefreshToken { get; set; }
 }
+#endif

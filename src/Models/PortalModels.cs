@@ -2,6 +2,10 @@ using System.Collections.Generic;
 
 namespace OpenSteam.Models;
 
+// Classes under #if DUPLICATE_MODELS stand again, with the members the code reads, in their own
+// files (DataDrivenAppModals.cs, MatchBpDtos.cs, PortalModels.2.cs, PortalUserProfile.cs, ...);
+// those copies are built, these stay unbuilt.
+
 /// <summary>
 /// Envelope shared by portal responses. Data is nullable because a failed call may carry only Code
 /// and Message. A closed form such as PortalApiResponse&lt;PortalBootstrap&gt; is not listed in
@@ -14,6 +18,7 @@ public class PortalApiResponse<T>
     public T? Data { get; set; }
 }
 
+#if DUPLICATE_MODELS
 /// <summary>
 /// Both members are nullable, so callers must check Token and User before use rather than rely on
 /// an empty-string default.
@@ -40,18 +45,27 @@ public class PortalBootstrap
     /// </summary>
     public List<PortalLiveChannel> LiveLinks { get; set; } = [];
 }
+#endif
 
 public class PortalBanner
 {
     public string Title { get; set; } = string.Empty;
     public string Subtitle { get; set; } = string.Empty;
     public string Url { get; set; } = string.Empty;
+    public string Tag { get; set; } = string.Empty;
+    public string Link { get; set; } = string.Empty;
+    public bool External { get; set; }
+    public string Image { get; set; } = string.Empty;
 }
 
 public class PortalLiveChannel
 {
     public string Name { get; set; } = string.Empty;
     public string StreamUrl { get; set; } = string.Empty;
+    public string Title { get; set; } = string.Empty;
+    public string Platform { get; set; } = string.Empty;
+    public string Status { get; set; } = string.Empty;
+    public string Url { get; set; } = string.Empty;
 }
 
 /// <summary>
@@ -73,8 +87,16 @@ public class PortalTournamentSummary
     public int RunnerUpPoints { get; set; }
     public int ThirdPlacePoints { get; set; }
     public int FourthPlacePoints { get; set; }
+    public string Season { get; set; } = string.Empty;
+    public string Format { get; set; } = string.Empty;
+    public string RegEnd { get; set; } = string.Empty;
+    public string StartDate { get; set; } = string.Empty;
+    public string Cover { get; set; } = string.Empty;
+    public double PrizePoolCash { get; set; }
+    public double PrizePoolSkin { get; set; }
 }
 
+#if DUPLICATE_MODELS
 /// <summary>
 /// The team names, ids and logo URLs are flattened onto the match, so a list of matches can be
 /// shown without a separate team lookup.
@@ -98,6 +120,7 @@ public class PortalMatchSummary
     public string AwayTeamId { get; set; } = string.Empty;
     public string AwayTeamLogoUrl { get; set; } = string.Empty;
 }
+#endif
 
 /// <summary>
 /// Scores here are strings, unlike the int scores in PortalMatchMapStat. A JSON number sent for
@@ -121,6 +144,7 @@ public class PortalMatchMapSummary
     public double? DurationSeconds { get; set; }
 }
 
+#if DUPLICATE_MODELS
 public class PortalMatchLiveScore
 {
     public string Status { get; set; } = string.Empty;
@@ -135,6 +159,7 @@ public class PortalMatchLiveScore
     public string HomeScore { get; set; } = string.Empty;
     public string AwayScore { get; set; } = string.Empty;
 }
+#endif
 
 /// <summary>
 /// PointDiff is taken as sent and not recomputed here. For example, PointsFor 26 and PointsAgainst
@@ -151,6 +176,14 @@ public class PortalTeamStanding
     public int PointsFor { get; set; }
     public int PointsAgainst { get; set; }
     public int PointDiff { get; set; }
+    public string Id { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public string Tag { get; set; } = string.Empty;
+    public string Logo { get; set; } = string.Empty;
+    public int Points { get; set; }
+    public int Wins { get; set; }
+    public int Losses { get; set; }
+    public int MapDiff { get; set; }
 }
 
 /// <summary>
@@ -166,8 +199,11 @@ public class TrtcCredentials
 public class SteamIdentityVerifyRequestBody
 {
     public string TurnstileToken { get; set; } = string.Empty;
+    public string Phone { get; set; } = string.Empty;
+    public string SteamId { get; set; } = string.Empty;
 }
 
+#if DUPLICATE_MODELS
 /// <summary>
 /// DeviceId, RequestId and MachineCode also appear in MatchPrepareVerifyRequestBody and
 /// MatchConnectInfo. The same values are expected to flow between these bodies.
@@ -179,6 +215,7 @@ public class SteamBindRequestBody
     public string MachineCode { get; set; } = string.Empty;
     public string ClientPublicKey { get; set; } = string.Empty;
 }
+#endif
 
 public class SteamIdentityVerifyResult
 {
@@ -189,10 +226,11 @@ public class SteamIdentityVerifyResult
 public class MatchPrepareVerifyRequestBody
 {
     public string TurnstileToken { get; set; } = string.Empty;
-    public string MatchId { get; set; } = string.Empty;
+    public long MatchId { get; set; }
     public string DeviceId { get; set; } = string.Empty;
     public string RequestId { get; set; } = string.Empty;
     public string MachineCode { get; set; } = string.Empty;
+    public string? Phone { get; set; }
 }
 
 /// <summary>
@@ -208,6 +246,7 @@ public class MatchPrepareVerifyResult
     public List<string> SelfCheckReasons { get; set; } = [];
 }
 
+#if DUPLICATE_MODELS
 /// <summary>
 /// Sizes are strings on the wire, not numbers. A dictionary's keys are written as given, because
 /// web defaults camel-case property names only and leave dictionary keys alone.
@@ -239,6 +278,7 @@ public class IntegrityProbeSignatureBundle
     public string? CatalogStatus { get; set; }
     public string? CatalogThumbprint { get; set; }
 }
+#endif
 
 /// <summary>
 /// Carries everything needed to open the match connection. The method fields and VerifyHeaders are
@@ -275,6 +315,7 @@ public sealed class MatchBpMapOption
     public string MapImageUrl { get; set; } = string.Empty;
 }
 
+#if DUPLICATE_MODELS
 public class MatchBpState
 {
     public string MatchId { get; set; } = string.Empty;
@@ -358,6 +399,7 @@ public class MatchBpPresenceRequestBody
 {
     public string MatchId { get; set; } = string.Empty;
 }
+#endif
 
 /// <summary>
 /// MapOrder ties each row to the map with the same MapOrder in PortalMatchMapStat.
@@ -381,6 +423,7 @@ public class PortalMatchPlayerStat
     public string RatingLevel { get; set; } = string.Empty;
 }
 
+#if DUPLICATE_MODELS
 public class PortalMatchMapStat
 {
     public string Id { get; set; } = string.Empty;
@@ -402,6 +445,7 @@ public class PortalMatchMapStat
     public string EndedAt { get; set; } = string.Empty;
     public List<PortalMatchPlayerStat> PlayerStats { get; set; } = [];
 }
+#endif
 
 public class PortalAward
 {
@@ -422,8 +466,14 @@ public class PortalAward
     public string MapName { get; set; } = string.Empty;
     public string InGameName { get; set; } = string.Empty;
     public string CreatedAt { get; set; } = string.Empty;
+    public string AwardCode { get; set; } = string.Empty;
+    public string PlayerId { get; set; } = string.Empty;
+    public string Avatar { get; set; } = string.Empty;
+    public string TeamName { get; set; } = string.Empty;
+    public string Remark { get; set; } = string.Empty;
 }
 
+#if DUPLICATE_MODELS
 /// <summary>
 /// Awards are split by level. Map-level entries use MapOrder to find their map.
 /// </summary>
@@ -463,6 +513,7 @@ public class PortalPlayerHonor
     public int AwardCount { get; set; }
     public List<PortalAward> Awards { get; set; } = [];
 }
+#endif
 
 public class PortalTeamHonor
 {
@@ -498,8 +549,25 @@ public class PortalSeasonPlayerStat
     public int AvgKill { get; set; }
     public int AvgRatingValue { get; set; }
     public int AvgOpenduels { get; set; }
+    public string Nickname { get; set; } = string.Empty;
+    public string Avatar { get; set; } = string.Empty;
+    public string TeamTag { get; set; } = string.Empty;
+    public string TeamName { get; set; } = string.Empty;
+    public string Position { get; set; } = string.Empty;
+    public double Rating { get; set; }
+    public double Adr { get; set; }
+    public int Mvp { get; set; }
+    public double Impact { get; set; }
+    public double Kast { get; set; }
+    public double Kpr { get; set; }
+    public double Dpr { get; set; }
+    public double Apr { get; set; }
+    public double Kda { get; set; }
+    public int Kills { get; set; }
+    public int Deaths { get; set; }
 }
 
+#if DUPLICATE_MODELS
 public class PortalPrizeBundle
 {
     public PortalPrizePoolSummary? PrizePool { get; set; }
@@ -516,6 +584,7 @@ public class PortalPrizePoolSummary
     public string Status { get; set; } = string.Empty;
     public string UpdatedAt { get; set; } = string.Empty;
 }
+#endif
 
 public class PortalPrizeTier
 {
@@ -531,6 +600,13 @@ public class PortalPrizeTier
     public int MinMatches { get; set; }
     public int MaxMatches { get; set; }
     public string Description { get; set; } = string.Empty;
+    public int? SortOrder { get; set; }
+    public string Type { get; set; } = string.Empty;
+    public string Amount { get; set; } = string.Empty;
+    public string Spec { get; set; } = string.Empty;
+    public string Condition { get; set; } = string.Empty;
+    public List<PortalPrizeTierReward> Rewards { get; set; } = [];
+    public string Place { get; set; } = string.Empty;
 }
 
 public class PortalPrizeTierReward
@@ -549,6 +625,11 @@ public class PortalPrizeTierReward
     /// </summary>
     public decimal RewardAmount { get; set; }
     public string RewardDetails { get; set; } = string.Empty;
+    public string Type { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public string CashAmount { get; set; } = string.Empty;
+    public string ItemValue { get; set; } = string.Empty;
+    public int Quantity { get; set; }
 }
 
 public class PortalPrizeWinner
@@ -559,8 +640,11 @@ public class PortalPrizeWinner
     public string SteamId { get; set; } = string.Empty;
     public string WinnerReward { get; set; } = string.Empty;
     public string Status { get; set; } = string.Empty;
+    public string Place { get; set; } = string.Empty;
+    public string Reward { get; set; } = string.Empty;
 }
 
+#if DUPLICATE_MODELS
 public class PortalNewsArticle
 {
     public string Id { get; set; } = string.Empty;
@@ -572,6 +656,7 @@ public class PortalNewsArticle
     public string ContentHtml { get; set; } = string.Empty;
     public string PublishAt { get; set; } = string.Empty;
 }
+#endif
 
 public class PortalMeRegistration
 {
@@ -587,6 +672,8 @@ public class PortalMeRegistration
     /// </summary>
     public int TeamTournamentRank { get; set; }
     public List<PortalSeasonPlayerStat> SeasonStats { get; set; } = [];
+    public string Status { get; set; } = string.Empty;
+    public string RejectReason { get; set; } = string.Empty;
 }
 
 public class PortalMeNotification
@@ -600,6 +687,9 @@ public class PortalMeNotification
     public int TournamentRank { get; set; }
     public string NotificationContent { get; set; } = string.Empty;
     public string CreatedAt { get; set; } = string.Empty;
+    public string Title { get; set; } = string.Empty;
+    public string Content { get; set; } = string.Empty;
+    public string Time { get; set; } = string.Empty;
 }
 
 public class PortalMeReward
@@ -614,14 +704,19 @@ public class PortalMeReward
     public decimal RewardAmount { get; set; }
     public string RewardDetails { get; set; } = string.Empty;
     public string UpdatedAt { get; set; } = string.Empty;
+    public string Title { get; set; } = string.Empty;
+    public string Detail { get; set; } = string.Empty;
+    public string Time { get; set; } = string.Empty;
 }
 
+#if DUPLICATE_MODELS
 public class PortalUpdateProfileRequestBody
 {
     public string Nickname { get; set; } = string.Empty;
     public string Region { get; set; } = string.Empty;
     public string DiscordTag { get; set; } = string.Empty;
 }
+#endif
 
 public class PortalRegistrationSubmitResult
 {
@@ -629,6 +724,9 @@ public class PortalRegistrationSubmitResult
     public string SubmissionId { get; set; } = string.Empty;
     public string TeamId { get; set; } = string.Empty;
     public string InviteCode { get; set; } = string.Empty;
+    public bool Success { get; set; }
+    public string? Message { get; set; }
+    public PortalMeRegistration? Registration { get; set; }
 }
 
 public class PortalCreateTeamRequestBody
@@ -640,6 +738,9 @@ public class PortalCreateTeamRequestBody
     public string Name { get; set; } = string.Empty;
     public string TeamTag { get; set; } = string.Empty;
     public string CaptainSteam64 { get; set; } = string.Empty;
+    public string Tag { get; set; } = string.Empty;
+    public string Logo { get; set; } = string.Empty;
+    public string Contact { get; set; } = string.Empty;
 }
 
 public class PortalUpdateTeamRequestBody
@@ -648,8 +749,12 @@ public class PortalUpdateTeamRequestBody
     public string TeamTag { get; set; } = string.Empty;
     public string CaptainSteam64 { get; set; } = string.Empty;
     public string LogoPath { get; set; } = string.Empty;
+    public string Tag { get; set; } = string.Empty;
+    public string Logo { get; set; } = string.Empty;
+    public string Contact { get; set; } = string.Empty;
 }
 
+#if DUPLICATE_MODELS
 public class PortalJoinTeamRequestBody
 {
     public string SubmissionDeadline { get; set; } = string.Empty;
@@ -711,6 +816,7 @@ public class PortalBracketRound
     /// </summary>
     public string? Name { get; set; }
 }
+#endif
 
 public class PortalMapStatLeader
 {
@@ -728,6 +834,14 @@ public class PortalMapStatLeader
     /// Value is an int, so the leaderboard entries only hold whole numbers.
     /// </summary>
     public int Value { get; set; }
+    public string PlayerId { get; set; } = string.Empty;
+    public string MapCode { get; set; } = string.Empty;
+    public string MapName { get; set; } = string.Empty;
+    public string Avatar { get; set; } = string.Empty;
+    public int Kills { get; set; }
+    public double Kd { get; set; }
+    public int ClutchWins { get; set; }
+    public int MapsPlayed { get; set; }
 }
 
 /// <summary>
@@ -739,4 +853,68 @@ public class PortalMapOption
     public string Id { get; set; } = string.Empty;
     public string DisplayName { get; set; } = string.Empty;
     public string MapImageUrl { get; set; } = string.Empty;
+    public string Code { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+}
+
+internal class PortalTeamDetail
+{
+    public string Id { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public string Tag { get; set; } = string.Empty;
+    public string Logo { get; set; } = string.Empty;
+    public string Contact { get; set; } = string.Empty;
+    public string InvitePassword { get; set; } = string.Empty;
+    public int Wins { get; set; }
+    public int Losses { get; set; }
+    public int Points { get; set; }
+    public List<PortalPlayerSummary> Members { get; set; } = [];
+    public List<PortalPlayerHonor> Honors { get; set; } = [];
+}
+
+public class PortalPlayerSummary
+{
+    public string Id { get; set; } = string.Empty;
+    public string Nickname { get; set; } = string.Empty;
+    public string Avatar { get; set; } = string.Empty;
+    public string Position { get; set; } = string.Empty;
+    public string Role { get; set; } = string.Empty;
+}
+
+public class PortalTournamentDetail
+{
+    public string Name { get; set; } = string.Empty;
+    public string Season { get; set; } = string.Empty;
+    public string Status { get; set; } = string.Empty;
+    public string Cover { get; set; } = string.Empty;
+    public string Description { get; set; } = string.Empty;
+    public string Format { get; set; } = string.Empty;
+    public string RegEnd { get; set; } = string.Empty;
+    public string StartDate { get; set; } = string.Empty;
+    public string EndDate { get; set; } = string.Empty;
+    public double PrizePoolCash { get; set; }
+    public double PrizePoolSkin { get; set; }
+    /// <summary>
+    /// Raw HTML from the server, stored unchanged like PortalNewsArticle.ContentHtml.
+    /// </summary>
+    public string RegistrationHtml { get; set; } = string.Empty;
+    public string RulesHtml { get; set; } = string.Empty;
+    public List<string> MapPool { get; set; } = [];
+    /// <summary>
+    /// StageCount is the declared count and may exceed Stages.Count.
+    /// </summary>
+    public int StageCount { get; set; }
+    public string CurrentStageId { get; set; } = string.Empty;
+    public List<PortalTournamentStageSummary> Stages { get; set; } = [];
+}
+
+public class PortalTournamentStageSummary
+{
+    public string Id { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public string Status { get; set; } = string.Empty;
+    public int Order { get; set; }
+    public int TeamCount { get; set; }
+    public string FormatType { get; set; } = string.Empty;
+    public string FormatLabel { get; set; } = string.Empty;
 }
