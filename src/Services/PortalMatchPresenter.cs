@@ -19,7 +19,9 @@ internal static class PortalMatchPresenter
         string apiBaseUrl,
         IReadOnlyDictionary<string, string>? teamLogos = null,
         bool compact = false,
-        bool clockOnly = false)
+        bool clockOnly = false,
+        bool includeMyMatchTag = false,
+        bool pastToneForFinished = false)
     {
         var (scoreA, scoreB) = ResolveScore(match);
         var abbrA = FirstNonEmpty(match.TeamATag, match.TeamAName) ?? Localization.Loc.T("Home_Team_Tbd");
