@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
+using OpenSteam.Localization;
 using OpenSteam.Models;
 
 namespace OpenSteam.Services;
@@ -56,6 +57,8 @@ internal sealed class SettingsService
             // migration. Ordinary loads never touch the file.
             if (!hadDeviceId || migratedAutoInject)
                 PersistUnlocked(applied);
+            // The saved language reaches Loc with the first load; Loc raises nothing while it is unchanged.
+            Loc.SetLanguage(applied.Language);
             return applied;
         }
     }
@@ -123,6 +126,8 @@ internal sealed class SettingsService
         {
             PersistUnlocked(settings);
         }
+
+        Loc.SetLanguage(settings.Language);
     }
 
     /// <summary>
