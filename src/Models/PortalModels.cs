@@ -159,6 +159,8 @@ public class PortalTeamStanding
 /// </summary>
 public class TrtcCredentials
 {
+    public long SdkAppId { get; set; }
+    public string RoomId { get; set; } = string.Empty;
     public string UserId { get; set; } = string.Empty;
     public string UserSig { get; set; } = string.Empty;
 }
