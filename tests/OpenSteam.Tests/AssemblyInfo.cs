@@ -1,0 +1,4 @@
+using Xunit;
+
+// Loc, SettingsService and OpenSteamPaths are process-wide: test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
