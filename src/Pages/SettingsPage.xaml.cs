@@ -54,7 +54,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         SelectByTag(VideoQualityCombo, TrtcEncodeProfiles.Resolve(settings.TrtcVideoQuality).Key);
 
         LanguageCombo.Items.Clear();
-        foreach (var pack in Loc.AvailablePacks)
+        foreach (var pack in Loc.Packs)
         {
             LanguageCombo.Items.Add(new ComboBoxItem { Content = pack.Name, Tag = pack.Code });
         }

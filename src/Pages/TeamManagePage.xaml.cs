@@ -381,7 +381,7 @@ public sealed partial class TeamManagePage : Page, INotifyPropertyChanged
         return await DialogService.ConfirmAsync(
             Loc.T("Team_Manage_ConfirmTitle"),
             message,
-            closeButtonText: null,
+            cancelText: null,
             defaultButton: DialogService.ConfirmDefault.Close,
             xamlRoot: XamlRoot);
     }

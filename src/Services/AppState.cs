@@ -38,7 +38,7 @@ internal static class AppState
     /// <summary>
     /// Messages are dropped silently until MainWindow has registered a reporter.
     /// </summary>
-    public static void ShowStatus(string message, InfoBarSeverity severity) => StatusReporter?.Invoke(message, severity);
+    public static void ShowStatus(string message, InfoBarSeverity severity = InfoBarSeverity.Informational) => StatusReporter?.Invoke(message, severity);
 
     // 全局忙碌状态（登录/切账号时锁住侧栏和内容，期间可取消）
     public static bool IsBusy { get; private set; }
