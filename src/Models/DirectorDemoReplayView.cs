@@ -44,3 +44,26 @@ internal sealed class DirectorDemoMapView
     [JsonPropertyName("rounds")]
     public List<DirectorDemoRoundView>? Rounds { get; set; }
 }
+
+internal sealed class DirectorDemoRoundView
+{
+    /// <summary>"whole" marks the whole-map demo entry; any other value is a single round.</summary>
+    [JsonPropertyName("kind")]
+    public string? Kind { get; set; }
+
+    [JsonPropertyName("roundId")]
+    public long? RoundId { get; set; }
+
+    [JsonPropertyName("roundNumber")]
+    public int? RoundNumber { get; set; }
+
+    [JsonPropertyName("fileName")]
+    public string? FileName { get; set; }
+
+    [JsonPropertyName("fileSize")]
+    public long? FileSize { get; set; }
+
+    /// <summary>Chip text, set by the page on every bind; not part of the JSON.</summary>
+    [JsonIgnore]
+    public string DisplayLabel { get; set; } = "";
+}

@@ -94,7 +94,7 @@ internal static class HighlightsPackageService
             throw new InvalidOperationException("导播密钥无效，无法校验集锦引擎版本。");
         }
 
-        if (check.Status != DirectorApiStatus.Ok || check.Data == null)
+        if (check.Status != DirectorApiStatus.Success || check.Data == null)
         {
             if (HighlightsLayout.Resolve() != null)
             {
@@ -386,7 +386,7 @@ internal static class HighlightsLayout
     }
 }
 
-internal sealed record HighlightsPackageProgress(int Percent, string Message);
+internal sealed record HighlightsPackageProgress(int Percent, string Message, bool IsIndeterminate = false);
 
 internal sealed class HighlightsPackageManifest
 {

@@ -8,7 +8,7 @@ using OpenSteam.Models;
 namespace OpenSteam.Services;
 
 /// <summary>观战叠层下载/安装进度（百分比与提示文字）。</summary>
-internal sealed record OverlayPackageProgress(int Percent, string Message);
+internal sealed record OverlayPackageProgress(int Percent, string Message, bool IsIndeterminate = false);
 
 internal static class OverlayPackageService
 {
@@ -88,7 +88,7 @@ internal static class OverlayPackageService
             throw new InvalidOperationException("导播密钥无效，无法校验叠层版本。");
         }
 
-        if (remoteResult.Status != DirectorApiStatus.Ok || remoteResult.Data == null)
+        if (remoteResult.Status != DirectorApiStatus.Success || remoteResult.Data == null)
         {
             var localOnFail = OverlayLayout.Resolve();
             if (localOnFail != null)
@@ -352,5 +352,18 @@ internal static class OverlayPackageService
         {
             CopyDirectory(dir, Path.Combine(dest, Path.GetFileName(dir)));
         }
+    }
+}
+
+internal static class OverlayLayout
+{
+    /// <summary>本机叠层根目录；缺 gsi/dist/main.js 或 hud/dist/index.html 时为 null。</summary>
+    public static string? Resolve()
+    {
+        var root = OverlayPackageService.GetInstallRoot();
+        return File.Exists(Path.Combine(root, "gsi", "dist", "main.js"))
+               && File.Exists(Path.Combine(root, "hud", "dist", "index.html"))
+            ? root
+            : null;
     }
 }
