@@ -40,7 +40,7 @@ internal static class HighlightsCs2PluginCleanup
         return true;
     }
 
-    private static IEnumerable<string> EnumerateCsgoDirectories(string? steamInstallPath)
+    internal static IEnumerable<string> EnumerateCsgoDirectories(string? steamInstallPath)
     {
         foreach (var root in EnumerateSteamLibraryRoots(steamInstallPath))
         {
