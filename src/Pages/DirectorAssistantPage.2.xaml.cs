@@ -6,7 +6,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Navigation;
 using OpenSteam.Localization;
 using OpenSteam.Services;
-using OpenSteam.Services.AppState;
 using System.ComponentModel;
 using System.Linq;
 using System.Net.Http;

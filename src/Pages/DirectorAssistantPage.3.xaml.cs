@@ -3,6 +3,7 @@ namespace OpenSteam.Pages;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using Microsoft.UI.Dispatching;
@@ -346,7 +347,7 @@ public sealed partial class DirectorAssistantPage : Page, INotifyPropertyChanged
             options,
             RoundChipKey(_selectedReplayRound),
             null,
-            OnReplayRoundSelectedAsync);
+            SelectReplayRoundByKeyAsync);
         ReplayHintText.Text = Loc.Tf("Director_Replay_Hint_Select_Format", rounds.Count);
         StartReplayButton.IsEnabled = _selectedReplayRound is not null;
     }

@@ -8,7 +8,6 @@ using Microsoft.UI.Xaml.Media;
 using OpenSteam.Localization;
 using OpenSteam.Models;
 using OpenSteam.Services;
-using OpenSteam.Services.Director;
 using Windows.Storage.Pickers;
 
 namespace OpenSteam.Pages;

@@ -13,8 +13,8 @@ public sealed partial class DirectorAssistantPage : Page, INotifyPropertyChanged
         HighlightsHintText.Text = Strings.Get("Director_Highlights_Hint");
         // Each text is read once when this runs, so a language change only shows after this method
         // is called again.
-        DemoPathBox.Header = Strings.Get("Director_Highlights_DemoPath");
-        DemoPathBox.PlaceholderText = Strings.Get("Director_Highlights_DemoPath_Placeholder");
+        HighlightsDemoPathBox.Header = Strings.Get("Director_Highlights_DemoPath");
+        HighlightsDemoPathBox.PlaceholderText = Strings.Get("Director_Highlights_DemoPath_Placeholder");
         HighlightsPlayerBox.Header = Strings.Get("Director_Highlights_Player");
         HighlightsPlayerBox.PlaceholderText = Strings.Get("Director_Highlights_Player_Placeholder");
         OpenHighlightsFolderButton.Content = Strings.Get("Director_Btn_OpenHighlightsFolder");
@@ -29,24 +29,24 @@ public sealed partial class DirectorAssistantPage : Page, INotifyPropertyChanged
         StopHighlightsButton.Content = Strings.Get("Director_Btn_StopHighlights");
 
         // GSI and overlay tokens
-        ApiUriBox.Header = Strings.Get("Settings_Director_GsiUri");
+        GsiUriBox.Header = Strings.Get("Settings_Director_GsiUri");
         // The token and URI headers use Settings_ keys, which keeps their wording the same as
         // wherever those keys are also used.
-        TokenBox.Header = Strings.Get("Settings_Director_GsiToken");
-        CfgTokenBox.Header = Strings.Get("Director_Overlay_ViewerToken");
-        CfgReadonlyTokenBox.Header = Strings.Get("Director_Overlay_ReadonlyToken");
+        GsiTokenBox.Header = Strings.Get("Settings_Director_GsiToken");
+        GsiViewerTokenBox.Header = Strings.Get("Director_Overlay_ViewerToken");
+        GsiReadonlyTokenBox.Header = Strings.Get("Director_Overlay_ReadonlyToken");
         BpWsTokenBox.Header = Strings.Get("Director_Overlay_BpWsToken");
         // The BP WebSocket and HUD TRTC token boxes share a single placeholder string, fetched
         // once; changing the key changes both.
         string tokenFallback = Strings.Get("Director_Overlay_TokenFallbackPlaceholder");
         BpWsTokenBox.PlaceholderText = tokenFallback;
-        CfgHudTrtcTokenBox.PlaceholderText = tokenFallback;
-        CfgHudTrtcTokenBox.Header = Strings.Get("Director_Overlay_HudTrtcToken");
+        HudTrtcTokenBox.PlaceholderText = tokenFallback;
+        HudTrtcTokenBox.Header = Strings.Get("Director_Overlay_HudTrtcToken");
 
         // OBS overlay URLs
         ObsSectionText.Text = Strings.Get("Director_Overlay_ObsSection");
         OpenHudHomeButton.Content = Strings.Get("Director_Btn_OpenHudHome");
-        CfgBpUrlBox.Header = Strings.Get("Director_Overlay_BpUrl");
+        ObsBpUrlBox.Header = Strings.Get("Director_Overlay_BpUrl");
 
         // One lookup serves all six copy buttons, so they always show the same text; give a button
         // its own key here if it needs different wording.
@@ -68,11 +68,11 @@ public sealed partial class DirectorAssistantPage : Page, INotifyPropertyChanged
         OpenLiveUrlButton.Content = openUrl;
         OpenLivePreviewUrlButton.Content = openUrl;
 
-        CamsMockUrlBox.Header = Strings.Get("Director_Overlay_CamsMockUrl");
-        CfgCamsUrlBox1.Header = Strings.Get("Director_Overlay_CamsUrl");
-        LiveCamsUrlBox.Header = Strings.Get("Director_Overlay_LiveCamsUrl");
-        LiveUrlBox.Header = Strings.Get("Director_Overlay_LiveUrl");
-        LivePreviewUrlBox.Header = Strings.Get("Director_Overlay_LivePreviewUrl");
+        ObsCamsMockUrlBox.Header = Strings.Get("Director_Overlay_CamsMockUrl");
+        ObsCamsUrlBox.Header = Strings.Get("Director_Overlay_CamsUrl");
+        ObsLiveCamsUrlBox.Header = Strings.Get("Director_Overlay_LiveCamsUrl");
+        ObsLiveUrlBox.Header = Strings.Get("Director_Overlay_LiveUrl");
+        ObsLivePreviewUrlBox.Header = Strings.Get("Director_Overlay_LivePreviewUrl");
 
         // Overlay and GSI actions
         StartOverlayButton.Content = Strings.Get("Director_Btn_StartOverlay");
@@ -91,9 +91,9 @@ public sealed partial class DirectorAssistantPage : Page, INotifyPropertyChanged
         RefreshMatchButton.Content = refresh;
 
         // Server connection
-        ServerAddressBox.Header = Strings.Get("Director_Field_Address");
-        ServerPasswordBox.Header = Strings.Get("Director_Field_ServerPassword");
-        ConnectCmdBox.Header = Strings.Get("Director_Field_ConnectCommand");
+        ObAddressBox.Header = Strings.Get("Director_Field_Address");
+        ObPasswordBox.Header = Strings.Get("Director_Field_ServerPassword");
+        ObConnectCommandBox.Header = Strings.Get("Director_Field_ConnectCommand");
         JoinServerButton.Content = Strings.Get("Director_Btn_JoinServer");
         CopyConnectButton.Content = Strings.Get("Director_Btn_CopyConnect");
         CleanWatchButton.Content = Strings.Get("Director_Btn_CleanWatch");

@@ -151,6 +151,13 @@ public sealed partial class DirectorAssistantPage : Page, INotifyPropertyChanged
         }
     }
 
+    /// <summary>Shows the picker tied to the main window, as above; null when cancelled.</summary>
+    private static async Task<string?> PickSingleFileAsync(FileOpenPicker picker)
+    {
+        InitializeWithWindow.Initialize(picker, WindowNative.GetWindowHandle(MainWindow.Instance));
+        return (await picker.PickSingleFileAsync())?.Path;
+    }
+
     private async void RecordHighlightsButton_Click(object sender, RoutedEventArgs e)
     {
         var check = HighlightsHlaeCompatibility.Check(AppState.SettingsService.Load().SteamInstallPath);

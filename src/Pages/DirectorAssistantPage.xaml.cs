@@ -354,7 +354,7 @@ public sealed partial class DirectorAssistantPage : Page, INotifyPropertyChanged
             // The busy state is always cleared in finally, including on the early return for a
             // missing id.
             SetOverlayBusy(true, Loc.T("Director_Overlay_Status_Starting"), indeterminate: true, 0);
-            await StartOverlayCoreAsync(matchId.Value, settings, openObsAfterStart: false)
+            await StartOverlayCoreAsync(matchId.Value, settings, reclaimPorts: false)
                 .ConfigureAwait(true);
         }
         catch (Exception ex)

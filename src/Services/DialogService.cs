@@ -1,4 +1,3 @@
-using OpenSteam.Controls.OsuTheme;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
