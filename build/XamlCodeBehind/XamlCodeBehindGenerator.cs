@@ -90,6 +90,8 @@ public sealed class XamlCodeBehindGenerator : IIncrementalGenerator
         sb.Append("partial class ").Append(className);
         if (rootType != null)
             sb.Append(" : global::").Append(rootType);
+        if (findName != null)
+            sb.Append(", global::Microsoft.UI.Xaml.Markup.IComponentConnector");
         sb.AppendLine().AppendLine("{");
         if (findName != null)
             foreach (var f in fields)
@@ -110,6 +112,12 @@ public sealed class XamlCodeBehindGenerator : IIncrementalGenerator
                 sb.Append("        ").Append(f.Name).Append(" = (global::").Append(f.Type).Append(')')
                     .Append(findName).Append("(\"").Append(f.Name).AppendLine("\");");
         sb.AppendLine("    }");
+        if (findName != null)
+        {
+            // The connector the XAML compiler writes; with nothing compiled from the XAML it connects nothing.
+            sb.AppendLine("    public void Connect(int connectionId, object target) { }");
+            sb.AppendLine("    public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target) => null;");
+        }
         if (text.Contains("{x:Bind"))
         {
             // The code-behind calls Bindings.Update() after changing what {x:Bind} reads; with no x:Bind code
