@@ -36,9 +36,15 @@ public static class PublicEndpoints
                         && (status == null || m.Status == status))
             .OrderBy(m => m.StartTime).Take(Math.Clamp(limit ?? 100, 1, 200)).Select(s.MatchJson)));
         p.MapGet("/matches/{id}", (string id) => Env.Ok(s.MatchJson(s.MatchById(id))));
-        // The whole match, one row per player.
+        // The whole match, one row per player; the rating goes as text (ratingValue) beside the summed counts.
         p.MapGet("/matches/{id}/match-stats", (string id) => Env.Ok(s.Lines(m => m == s.MatchById(id))
-            .GroupBy(l => l.PlayerId).Select(g => s.StatRow(s.UserById(g.Key)!, new Agg(g), null, 0))));
+            .GroupBy(l => l.PlayerId).Select(g => (u: s.UserById(g.Key)!, a: new Agg(g))).Select(x => new
+            {
+                playerId = x.u.Id, x.u.SteamId, x.u.Nickname, x.u.Avatar, teamId = x.u.TeamId, teamTag = s.TeamOrNull(x.u.TeamId)?.Tag,
+                elimination = x.a.K, headshot = x.a.S[4], damage = x.a.Dmg, kills = x.a.K, deaths = x.a.D,
+                ratingValue = x.a.Rating.ToString("0.00", CultureInfo.InvariantCulture), impact = Math.Round(x.a.Impact, 2),
+                kast = Math.Round(x.a.Kast, 3), adr = Math.Round(x.a.Adr, 1), kda = Math.Round(x.a.Kda, 2)
+            })));
         // One row per player and map.
         p.MapGet("/matches/{id}/map-stats", (string id) => Env.Ok(s.Lines(m => m == s.MatchById(id))
             .Select(l => s.StatRow(s.UserById(l.PlayerId)!, new Agg([l]), l.Map.Map, l.Match.Maps.IndexOf(l.Map)))));
