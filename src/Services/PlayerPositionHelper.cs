@@ -5,7 +5,7 @@ namespace OpenSteam.Services;
 /// <summary>The player positions a profile can pick from, with their localized labels.</summary>
 internal static class PlayerPositionHelper
 {
-    private static readonly string[] Codes = ["IGL", "AWP", "Entry", "Rifler", "Support", "Lurker"];
+    private static readonly string[] Codes = ["igl", "awp", "entry", "rifler", "support", "lurker"];
 
     /// <summary>The blank option first, so a position can be cleared.</summary>
     public static IEnumerable<PlayerPositionOption> Options =>
