@@ -103,9 +103,10 @@ public static class MeEndpoints
         });
     }
 
+    // The profile page opens the avatar as an absolute URL, so a media path gets the stand-in's base URL.
     internal static object Profile(this PortalState s, User u) => new
     {
-        u.Id, u.Phone, u.Nickname, u.Avatar, u.SteamId, steamAvatar = (string?)null, u.TeamId, u.Position,
+        u.Id, u.Phone, u.Nickname, avatar = u.Avatar is ['/', ..] a ? s.Origin + a : u.Avatar, u.SteamId, steamAvatar = (string?)null, u.TeamId, u.Position,
         isCaptain = u.Role == "captain" && u.TeamId != null, studentStatus = u.StudentStatus, studentExpireAt = u.StudentExpireAt,
         studentRejectReason = u.StudentRejectReason, studentVerified = u.StudentStatus == "approved"
     };

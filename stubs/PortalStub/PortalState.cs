@@ -110,6 +110,7 @@ public sealed class PortalState
     internal readonly Dictionary<string, string> DeviceTokens = [];           // device token -> steam id
     internal readonly Dictionary<string, (byte[] Bytes, string ContentType)> Uploads = [];
     internal readonly Dictionary<string, string> StudentDocs = [];            // storage key -> user id
+    internal string Origin = "";                                              // the base URL, once started
     private readonly SemaphoreSlim _gate = new(1, 1);
     private int _nextId = 5000;
 

@@ -25,6 +25,7 @@ public static class PortalStubServer
         builder.WebHost.UseUrls(url);
         builder.Services.AddSingleton(state);
         var app = builder.Build();
+        app.Lifetime.ApplicationStarted.Register(() => state.Origin = app.Urls.First());
 
         app.MapGet("/media/{name}", (string name) => Results.File(Png.ForName(name), "image/png"));
         app.MapGet("/uploads/{name}", (string name) =>
