@@ -50,6 +50,7 @@ public sealed class Match
     public int[]? Decides { get; set; }
     public string? LiveBilibili { get; set; } public string? LiveDouyin { get; set; } public bool? CameraRequired { get; set; }
     public List<MatchMap> Maps { get; set; } = [];
+    public Gotv? Gotv { get; set; }
 }
 public sealed class Registration
 {

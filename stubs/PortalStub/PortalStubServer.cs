@@ -11,9 +11,10 @@ public static class PortalStubServer
 {
     /// <summary>
     /// Builds the stand-in on a loopback URL (port 0 picks a free port; read it from app.Urls after StartAsync).
-    /// seedPath defaults to seed.json beside the assembly.
+    /// seedPath defaults to seed.json beside the assembly. The /internal endpoints answer only directorToken
+    /// (none without it).
     /// </summary>
-    public static WebApplication Build(string url = "http://127.0.0.1:0", string? seedPath = null)
+    public static WebApplication Build(string url = "http://127.0.0.1:0", string? seedPath = null, string? directorToken = null)
     {
         var uri = new Uri(url);
         if (!IPAddress.TryParse(uri.Host, out var ip) || !IPAddress.IsLoopback(ip))
@@ -35,6 +36,7 @@ public static class PortalStubServer
         api.MapAuthEndpoints(state);
         api.MapMeEndpoints(state);
         api.MapTeamEndpoints(state);
+        api.MapDirectorEndpoints(state, directorToken);
         // Later groups map here from their own files the same way: ban/pick (/matches/{id}/bp, STOMP /ws),
         // director (/internal/...), TRTC credentials and camera heartbeat, integrity probes.
         return app;
