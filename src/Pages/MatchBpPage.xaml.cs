@@ -142,6 +142,8 @@ public sealed partial class MatchBpPage : Page, INotifyPropertyChanged
         client.ConnectionChanged += OnStompConnectionChanged;
         client.Start(_apiBaseUrl, _matchId, _token);
         _stomp = client;
+        // Presence goes with the subscription: on here, off in StopStomp.
+        _ = _api.UpdateMatchBpPresenceAsync(_apiBaseUrl, _token, _matchId, connected: true);
     }
 
     /// <summary>
@@ -160,6 +162,7 @@ public sealed partial class MatchBpPage : Page, INotifyPropertyChanged
         _stomp.ConnectionChanged -= OnStompConnectionChanged;
         _stomp.Stop();
         _stomp = null;
+        _ = _api.UpdateMatchBpPresenceAsync(_apiBaseUrl, _token, _matchId, connected: false);
         // With no push channel, polling falls back to the fast 2-second interval.
         _stompConnected = false;
         AdjustPollInterval();
