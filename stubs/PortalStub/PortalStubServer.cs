@@ -35,7 +35,8 @@ public static class PortalStubServer
         api.MapAuthEndpoints(state);
         api.MapMeEndpoints(state);
         api.MapTeamEndpoints(state);
-        // Later groups map here from their own files the same way: ban/pick (/matches/{id}/bp, STOMP /ws),
+        app.MapBpEndpoints(api, state);
+        // Later groups map here from their own files the same way:
         // director (/internal/...), TRTC credentials and camera heartbeat, integrity probes.
         return app;
     }
@@ -55,7 +56,7 @@ public static class Env
     public static IResult Fail(int code, string msg) => Json(new { code, msg });
     public static IResult Json(object body) => Results.Text(JsonSerializer.Serialize(body, Options), "application/json");
     // Nulls are left out, so the client's defaults apply to anything the stand-in doesn't know.
-    private static readonly JsonSerializerOptions Options = new(JsonSerializerOptions.Web)
+    internal static readonly JsonSerializerOptions Options = new(JsonSerializerOptions.Web)
     {
         Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping, DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull
     };
