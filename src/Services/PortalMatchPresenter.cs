@@ -36,8 +36,9 @@ internal static class PortalMatchPresenter
             TeamBId = match.TeamBId,
             Status = match.Status ?? "upcoming",
             StatusText = StatusText(match.Status),
-            StatusColor = StatusColor(match.Status),
-            Round = match.Round ?? "",
+            // Among upcoming cards a finished one takes the muted tone, as a match with no status has.
+            StatusColor = StatusColor(pastToneForFinished && match.Status == "finished" ? null : match.Status),
+            Round = includeMyMatchTag ? $"{Localization.Loc.T("MyMatches_Title")} · {match.Round}" : match.Round ?? "",
             TimeText = clockOnly ? FormatClock(match.StartTime) : FormatTime(match.StartTime),
             TeamAName = abbrA,
             TeamAFullName = string.Equals(abbrA, fullA, StringComparison.Ordinal) ? "" : fullA,
