@@ -36,14 +36,12 @@ public static class PublicEndpoints
                         && (status == null || m.Status == status))
             .OrderBy(m => m.StartTime).Take(Math.Clamp(limit ?? 100, 1, 200)).Select(s.MatchJson)));
         p.MapGet("/matches/{id}", (string id) => Env.Ok(s.MatchJson(s.MatchById(id))));
-        // The whole match, one row per player; the rating goes as text (ratingValue) beside the summed counts.
+        // The whole match, one row per player: the summed counts and the rating as text (ratingValue).
         p.MapGet("/matches/{id}/match-stats", (string id) => Env.Ok(s.Lines(m => m == s.MatchById(id))
             .GroupBy(l => l.PlayerId).Select(g => (u: s.UserById(g.Key)!, a: new Agg(g))).Select(x => new
             {
-                playerId = x.u.Id, x.u.SteamId, x.u.Nickname, x.u.Avatar, teamId = x.u.TeamId, teamTag = s.TeamOrNull(x.u.TeamId)?.Tag,
-                elimination = x.a.K, headshot = x.a.S[4], damage = x.a.Dmg, kills = x.a.K, deaths = x.a.D,
-                ratingValue = x.a.Rating.ToString("0.00", CultureInfo.InvariantCulture), impact = Math.Round(x.a.Impact, 2),
-                kast = Math.Round(x.a.Kast, 3), adr = Math.Round(x.a.Adr, 1), kda = Math.Round(x.a.Kda, 2)
+                x.u.SteamId, x.u.Nickname, elimination = x.a.K, headshot = x.a.S[4], damage = x.a.Dmg,
+                ratingValue = x.a.Rating.ToString("0.00", CultureInfo.InvariantCulture)
             })));
         // One row per player and map.
         p.MapGet("/matches/{id}/map-stats", (string id) => Env.Ok(s.Lines(m => m == s.MatchById(id))
@@ -224,7 +222,7 @@ public static class PublicEndpoints
 
     internal static object Award(this PortalState s, string code, User u, Agg a, string tournamentId, string? matchId, string? map) => new
     {
-        id = $"{code}-{matchId ?? tournamentId}-{map}{u.Id}", awardCode = code, playerId = u.Id, u.Nickname, u.Avatar,
+        id = $"{code}-{matchId ?? tournamentId}-{map}{u.Id}", awardCode = code, playerId = u.Id, u.SteamId, u.Nickname, u.Avatar,
         teamName = s.TeamOrNull(u.TeamId)?.Name, remark = string.Create(CultureInfo.InvariantCulture, $"Rating {a.Rating:0.00} · {a.Maps} maps"), score = Math.Round(a.Rating, 2),
         tournamentId, matchId, mapCode = map, mapName = map == null ? null : s.MapName(map)
     };
