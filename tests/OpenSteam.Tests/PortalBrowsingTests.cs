@@ -48,6 +48,10 @@ public sealed class PortalBrowsingTests(PortalFixture portal) : IClassFixture<Po
         Assert.Equal(["1008", "1006", "1005", "1004"], schedule.Select(c => c.Id));
         Assert.All(schedule, c => Assert.Equal(PortalMatchPresenter.StatusColor(null), c.StatusColor));
         Assert.Equal("A", schedule[1].WinnerSide);
+        // Elsewhere a finished card keeps its own tone; My matches puts its tag before the round.
+        var final = boot.Matches.Single(m => m.Id == "1006");
+        Assert.Equal(PortalMatchPresenter.StatusColor("finished"), Card(final).StatusColor);
+        Assert.Equal($"{Loc.T("MyMatches_Title")} · 决赛", Card(final, myTag: true).Round);
 
         var registration = boot.Tournaments.Single(t => t.Status == "registration");
         registration.Cover = "";
