@@ -38,8 +38,8 @@ public static class PortalStubServer
         api.MapMeEndpoints(state);
         api.MapTeamEndpoints(state);
         api.MapDirectorEndpoints(state, directorToken);
-        // Later groups map here from their own files the same way: ban/pick (/matches/{id}/bp, STOMP /ws),
-        // director (/internal/...), TRTC credentials and camera heartbeat, integrity probes.
+        app.MapBpEndpoints(api, state);
+        // Later groups map here from their own files the same way: TRTC credentials and camera heartbeat, integrity probes.
         return app;
     }
 
@@ -58,7 +58,7 @@ public static class Env
     public static IResult Fail(int code, string msg) => Json(new { code, msg });
     public static IResult Json(object body) => Results.Text(JsonSerializer.Serialize(body, Options), "application/json");
     // Nulls are left out, so the client's defaults apply to anything the stand-in doesn't know.
-    private static readonly JsonSerializerOptions Options = new(JsonSerializerOptions.Web)
+    internal static readonly JsonSerializerOptions Options = new(JsonSerializerOptions.Web)
     {
         Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping, DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull
     };
