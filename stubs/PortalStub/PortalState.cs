@@ -90,7 +90,7 @@ public sealed class Agg
     public double Rating => Maps == 0 ? 0 : 0.0073 * Kast * 100 + 0.3591 * Kpr - 0.5329 * Dpr + 0.2372 * Impact + 0.0032 * Adr + 0.1587;
 }
 
-public sealed class PortalState
+public sealed partial class PortalState
 {
     public List<MapInfo> Maps { get; set; } = [];
     public List<Tournament> Tournaments { get; set; } = [];

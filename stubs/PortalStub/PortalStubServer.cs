@@ -35,6 +35,7 @@ public static class PortalStubServer
         api.MapAuthEndpoints(state);
         api.MapMeEndpoints(state);
         api.MapTeamEndpoints(state);
+        api.MapTrtcIntegrityEndpoints(state);
         // Later groups map here from their own files the same way: ban/pick (/matches/{id}/bp, STOMP /ws),
         // director (/internal/...), TRTC credentials and camera heartbeat, integrity probes.
         return app;
