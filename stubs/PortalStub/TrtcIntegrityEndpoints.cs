@@ -18,7 +18,8 @@ public sealed class ProbeSignatures
 public sealed partial class PortalState
 {
     public long TrtcSdkAppId { get; set; }
-    public ProbeSignatures ProbeSignatures { get; set; } = new();
+    /// <summary>Null when none are configured: the fetch is then refused.</summary>
+    public ProbeSignatures? ProbeSignatures { get; set; }
 
     internal readonly byte[] TrtcKey = RandomNumberGenerator.GetBytes(32);
     internal readonly List<(string MatchId, string UserId, string At)> Heartbeats = [];
@@ -61,7 +62,7 @@ public static class TrtcIntegrityEndpoints
         api.MapGet("/me/integrity/probe-signatures", (HttpContext ctx) =>
         {
             s.Me(ctx);
-            return Env.Ok(s.ProbeSignatures);
+            return Env.Ok(s.ProbeSignatures ?? throw new PortalError(404, "未配置探针特征"));
         });
         api.MapPost("/me/integrity/probe", (HttpContext ctx, JsonElement body) =>
         {
