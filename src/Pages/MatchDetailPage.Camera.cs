@@ -14,7 +14,7 @@ public sealed partial class MatchDetailPage
     private long _cameraMatchId;
 
     /// <summary>
-    /// Called once the match id is known; the control stays hidden unless /api/v1/me/matches lists
+    /// Called after the match has loaded; the control stays hidden unless /api/v1/me/matches lists
     /// this match.
     /// </summary>
     private async Task LoadCameraControlAsync(string matchId)
@@ -28,7 +28,7 @@ public sealed partial class MatchDetailPage
 
         try
         {
-            var mine = await new JalvavoPortalApiClient().GetMyMatchesAsync(settings.JalvavoApiBaseUrl, settings.JalvavoPortalToken);
+            var mine = await _api.GetMyMatchesAsync(settings.JalvavoApiBaseUrl, settings.JalvavoPortalToken);
             if (!mine.Any(m => m.Id == matchId))
                 return;
         }
@@ -50,7 +50,7 @@ public sealed partial class MatchDetailPage
     private bool IsStreamingThisMatch =>
         AppState.TrtcStream.IsStreaming && AppState.SettingsService.Load().JalvavoMatchId == _cameraMatchId;
 
-    private void OnCameraStateChanged() => DispatcherQueue.TryEnqueue(UpdateCameraButton);
+    private void OnCameraStateChanged() => _dispatcherQueue.TryEnqueue(UpdateCameraButton);
 
     private void UpdateCameraButton() =>
         CameraToggleButton.Content = Loc.T(IsStreamingThisMatch ? "MatchDetail_Camera_Stop" : "MatchDetail_Camera_Start");

@@ -41,6 +41,7 @@ public sealed partial class MatchDetailPage : Page, INotifyPropertyChanged
 
         _matchId = matchId;
         await LoadAsync(matchId);
+        await LoadCameraControlAsync(matchId);
     }
 
     private void OnLanguageChanged()
