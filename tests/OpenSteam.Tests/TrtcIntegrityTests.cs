@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using OpenSteam.Localization;
@@ -81,11 +82,14 @@ public sealed class TrtcIntegrityTests : IAsyncLifetime
             if (missing == "match") s.JalvavoMatchId = 0;
         });
 
+        // StartAsync's first step; StartAsync itself can't be compiled here, as it goes on to the WPF
+        // preview window, and this host has no WPF.
         var coordinator = new TrtcStreamCoordinator();
-        var e = await Assert.ThrowsAsync<InvalidOperationException>(() => coordinator.StartAsync("cam-0", "Camera"));
+        var fetch = typeof(TrtcStreamCoordinator).GetMethod("FetchCredentialsAsync", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        var e = await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            (Task<TrtcCredentials>)fetch.Invoke(coordinator, [AppState.SettingsService.Load(), CancellationToken.None])!);
 
         Assert.Equal(Loc.T(messageKey), e.Message);
-        Assert.False(coordinator.IsPreviewActive);
     }
 
     [Fact]
