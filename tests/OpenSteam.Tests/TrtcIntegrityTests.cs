@@ -99,7 +99,7 @@ public sealed class TrtcIntegrityTests : IAsyncLifetime
 
         Assert.Equal(1008L, reports[0].GetProperty("matchId").GetInt64());
         Assert.StartsWith("v", reports[0].GetProperty("clientVersion").GetString());
-        // WMI and window titles exist only on Windows; elsewhere their fields stay empty.
+        // Off Windows the collector skips WMI and window titles; the caption falls back to the OS version.
         Assert.False(string.IsNullOrEmpty(reports[0].GetProperty("osCaption").GetString()));
     }
 
