@@ -39,7 +39,7 @@ public static class PortalStubServer
         api.MapTeamEndpoints(state);
         api.MapDirectorEndpoints(state, directorToken);
         app.MapBpEndpoints(api, state);
-        // Later groups map here from their own files the same way: TRTC credentials and camera heartbeat, integrity probes.
+        api.MapTrtcIntegrityEndpoints(state);
         return app;
     }
 
