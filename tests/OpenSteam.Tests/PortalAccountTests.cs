@@ -31,6 +31,8 @@ public sealed class PortalAccountTests : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
+        // Also where the tests write their image files: AppState keeps the folder of whichever test opened it first.
+        Directory.CreateDirectory(DataDir);
         Environment.SetEnvironmentVariable(OpenSteamPaths.DataDirectoryVariable, DataDir);
         OpenSteamPaths.Release();
         _stub = PortalStubServer.Build();
