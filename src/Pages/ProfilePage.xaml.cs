@@ -78,6 +78,12 @@ public sealed partial class ProfilePage : Page, INotifyPropertyChanged
         await LoadProfileAsync(forceReloadTabs: true);
     }
 
+    // MainWindow hears LoggedOut and returns to the sign-in page.
+    private async void LogoutButton_Click(object sender, RoutedEventArgs e)
+    {
+        await AppState.PortalAuthService.LogoutAsync();
+    }
+
     private async void SavePositionButton_Click(object sender, RoutedEventArgs e)
     {
         SavePositionButton.IsEnabled = false;
