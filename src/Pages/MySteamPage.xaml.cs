@@ -162,6 +162,8 @@ public sealed partial class MySteamPage : Page, INotifyPropertyChanged
         }
     }
 
+    private void TokenLoginButton_Click(object sender, RoutedEventArgs e) => Frame.Navigate(typeof(LoginPage));
+
     // 清空全部历史账号
     private async void ClearHistoryButton_Click(object sender, RoutedEventArgs e)
     {

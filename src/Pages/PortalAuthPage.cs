@@ -558,7 +558,7 @@ public sealed partial class PortalAuthPage : Page, INotifyPropertyChanged
         try
         {
             var result = await _steamAuth.LoginWithQrAsync(
-                downloadToken: false,
+                launchCs2: false,
                 ShowSteamQrSessionAsync,
                 progress,
                 ct);
@@ -611,7 +611,7 @@ public sealed partial class PortalAuthPage : Page, INotifyPropertyChanged
                 account,
                 password,
                 SteamCredGuardBox.Text,
-                downloadToken: false,
+                launchCs2: false,
                 XamlRoot,
                 progress,
                 ct);

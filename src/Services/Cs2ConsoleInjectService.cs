@@ -68,6 +68,9 @@ internal static class Cs2ConsoleInjectService
     public static void InjectHudFull(string steamInstallPath, bool silent) =>
         Inject(steamInstallPath, silent, 2, DirectorHudCleanService.FullExecCommand);
 
+    /// <summary>Types a command into the running game's console.</summary>
+    public static void InjectConsoleCommand(string command) => Inject("", false, 0, command);
+
     private static void Inject(string steamInstallPath, bool silent, int hotkey, string command)
     {
         var window = FindCs2Window();

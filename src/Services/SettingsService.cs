@@ -178,6 +178,9 @@ internal sealed class AppSettings
 
     public string SteamInstallPath { get; set; }
 
+    /// <summary>Steam's web API (sign-in, token checks); another address points Steam calls at another server.</summary>
+    public string SteamWebApiBaseUrl { get; set; } = SteamApiHttp.DefaultBaseUrl;
+
     public string CloseAction { get; set; } = "Ask";
 
     public bool IntegrityProbeEnabled { get; set; } = true;

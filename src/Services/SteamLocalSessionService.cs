@@ -1,3 +1,5 @@
+using System.IO;
+using System.Net.Http;
 using System.Collections.Concurrent;
 using System.Xml.Linq;
 using Microsoft.UI.Xaml.Media.Imaging;

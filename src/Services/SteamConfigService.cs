@@ -1,0 +1,73 @@
+using System.IO;
+using System.Text.RegularExpressions;
+
+namespace OpenSteam.Services;
+
+/// <summary>An account listed in the Steam install's config/loginusers.vdf.</summary>
+internal sealed record SteamLoginUser(string SteamId, string AccountName, string? PersonaName);
+
+/// <summary>读 Steam 安装目录里的配置（KeyValues 文本格式的 .vdf）。</summary>
+internal sealed partial class SteamConfigService
+{
+    /// <summary>
+    /// The account marked MostRecent, else the one with the newest Timestamp; null when the file
+    /// is missing or lists no account.
+    /// </summary>
+    public SteamLoginUser? TryGetActiveLoginAccount(SteamPaths paths)
+    {
+        var active = Read(paths)
+            .OrderByDescending(u => u.Values.GetValueOrDefault("mostrecent") == "1")
+            .ThenByDescending(u => long.TryParse(u.Values.GetValueOrDefault("timestamp"), out var t) ? t : 0)
+            .FirstOrDefault();
+        return active is null
+            ? null
+            : new SteamLoginUser(active.Key, active.Values.GetValueOrDefault("accountname") ?? "", active.Values.GetValueOrDefault("personaname"));
+    }
+
+    /// <summary>Every account the file lists, in its order.</summary>
+    public IReadOnlyList<SteamLoginUser> ReadLoginUsers(SteamPaths paths) =>
+        Read(paths).Select(b => new SteamLoginUser(b.Key, b.Values.GetValueOrDefault("accountname") ?? "", b.Values.GetValueOrDefault("personaname"))).ToList();
+
+    private static List<Block> Read(SteamPaths paths) =>
+        File.Exists(paths.LoginUsersFile) ? ReadBlocks(File.ReadAllText(paths.LoginUsersFile)) : [];
+
+    private sealed record Block(string Key, Dictionary<string, string> Values);
+
+    // "users" { "<steamid>" { "Key" "Value" ... } ... }: every innermost block with its key and values.
+    private static List<Block> ReadBlocks(string text)
+    {
+        var blocks = new List<Block>();
+        var keys = new Stack<string>();
+        Dictionary<string, string>? current = null;
+        string? pending = null;
+        foreach (Match m in Token().Matches(text))
+        {
+            if (m.Value == "{")
+            {
+                keys.Push(pending ?? "");
+                current = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                pending = null;
+            }
+            else if (m.Value == "}")
+            {
+                var key = keys.Count > 0 ? keys.Pop() : "";
+                if (current is { Count: > 0 } && keys.Count > 0) blocks.Add(new Block(key, current));
+                current = null;
+            }
+            else if (pending is null)
+            {
+                pending = m.Groups[1].Value;
+            }
+            else
+            {
+                current?.TryAdd(pending.ToLowerInvariant(), m.Groups[1].Value);
+                pending = null;
+            }
+        }
+
+        return blocks;
+    }
+
+    [GeneratedRegex("\"((?:[^\"\\\\]|\\\\.)*)\"|[{}]")]
+    private static partial Regex Token();
+}
