@@ -31,6 +31,25 @@ internal static class SteamApiHttp
         string url, IEnumerable<KeyValuePair<string, string>> form, CancellationToken cancellationToken) =>
         Http.PostAsync(Redirect(url), new FormUrlEncodedContent(form), cancellationToken);
 
+    /// <summary>
+    /// Calls a web API method with a protobuf request in input_protobuf_encoded (the query for GET, the form for
+    /// POST). The x-eresult header decides the result, not the HTTP status; only when it is absent or
+    /// unparsable does a non-2xx status count as failure (-1). Network failures throw HttpRequestException.
+    /// </summary>
+    public static async Task<(int EResult, string? ErrorMessage, byte[] Body)> CallProtobufAsync(
+        string url, byte[] request, bool useGet, CancellationToken cancellationToken)
+    {
+        var encoded = Convert.ToBase64String(request);
+        using var response = useGet
+            ? await GetAsync(url + "?input_protobuf_encoded=" + Uri.EscapeDataString(encoded), cancellationToken)
+            : await PostFormAsync(url, [new("input_protobuf_encoded", encoded)], cancellationToken);
+        var eresult = response.Headers.TryGetValues("x-eresult", out var values) && int.TryParse(values.FirstOrDefault(), out var parsed)
+            ? parsed
+            : response.IsSuccessStatusCode ? 1 : -1;
+        var message = response.Headers.TryGetValues("x-error_message", out var messages) ? messages.FirstOrDefault() : null;
+        return (eresult, message, await response.Content.ReadAsByteArrayAsync(cancellationToken));
+    }
+
     public static string FormatNetworkError(HttpRequestException ex) =>
         ex.InnerException is SocketException socket
             ? Loc.Tf("Steam_Error_Network_Format", socket.Message)

@@ -142,34 +142,22 @@ internal sealed class SteamCredentialsAuthService
 
     private static async Task<byte[]> CallAsync(string method, byte[] request, bool useGet, CancellationToken cancellationToken)
     {
-        var url = BaseUrl + method + "/v1/";
-        var encoded = Convert.ToBase64String(request);
-        HttpResponseMessage response;
+        (int EResult, string? ErrorMessage, byte[] Body) response;
         try
         {
-            response = useGet
-                ? await SteamApiHttp.GetAsync(url + "?input_protobuf_encoded=" + Uri.EscapeDataString(encoded), cancellationToken)
-                : await SteamApiHttp.PostFormAsync(url, [new("input_protobuf_encoded", encoded)], cancellationToken);
+            response = await SteamApiHttp.CallProtobufAsync(BaseUrl + method + "/v1/", request, useGet, cancellationToken);
         }
         catch (HttpRequestException ex)
         {
             throw new SteamCredentialsAuthException(SteamApiHttp.FormatNetworkError(ex));
         }
 
-        using (response)
+        return response.EResult switch
         {
-            // As in the QR flow, x-eresult decides; without it a non-2xx status is a failure.
-            var eresult = response.Headers.TryGetValues("x-eresult", out var values) && int.TryParse(values.FirstOrDefault(), out var parsed)
-                ? parsed
-                : response.IsSuccessStatusCode ? EResultOk : -1;
-            var bytes = await response.Content.ReadAsByteArrayAsync(cancellationToken);
-            return eresult switch
-            {
-                EResultOk => bytes,
-                EResultInvalidPassword => throw new SteamCredentialsAuthException(Loc.T("Creds_Error_InvalidPassword")),
-                EResultInvalidLoginAuthCode or EResultTwoFactorCodeMismatch => throw new SteamCredentialsAuthException(Loc.T("Creds_Error_GuardCodeWrong")),
-                _ => throw new SteamCredentialsAuthException(Loc.Tf("Creds_Error_Failed_Format", eresult)),
-            };
-        }
+            EResultOk => response.Body,
+            EResultInvalidPassword => throw new SteamCredentialsAuthException(Loc.T("Creds_Error_InvalidPassword")),
+            EResultInvalidLoginAuthCode or EResultTwoFactorCodeMismatch => throw new SteamCredentialsAuthException(Loc.T("Creds_Error_GuardCodeWrong")),
+            _ => throw new SteamCredentialsAuthException(Loc.Tf("Creds_Error_Failed_Format", response.EResult)),
+        };
     }
 }

@@ -214,25 +214,10 @@ internal sealed class SteamQrAuthService
         bool useGet,
         CancellationToken cancellationToken)
     {
-        var encoded = Convert.ToBase64String(request);
-        var url = BaseUrl + method + "/v1/";
-
-        HttpResponseMessage response;
+        (int EResult, string? ErrorMessage, byte[] Body) response;
         try
         {
-            if (useGet)
-            {
-                response = await SteamApiHttp.GetAsync(
-                    url + "?input_protobuf_encoded=" + Uri.EscapeDataString(encoded),
-                    cancellationToken);
-            }
-            else
-            {
-                response = await SteamApiHttp.PostFormAsync(
-                    url,
-                    new[] { new KeyValuePair<string, string>("input_protobuf_encoded", encoded) },
-                    cancellationToken);
-            }
+            response = await SteamApiHttp.CallProtobufAsync(BaseUrl + method + "/v1/", request, useGet, cancellationToken);
         }
         catch (HttpRequestException ex)
         {
@@ -240,41 +225,16 @@ internal sealed class SteamQrAuthService
             throw new SteamQrAuthException(SteamApiHttp.FormatNetworkError(ex));
         }
 
-        using (response)
+        // The body is returned only when the eresult is OK.
+        if (response.EResult != EResultOk)
         {
-            // The x-eresult header decides success, not the HTTP status; only when it is absent or
-            // unparsable does a non-2xx status count as failure.
-            int eresult = EResultOk;
-            if (response.Headers.TryGetValues("x-eresult", out var values) &&
-                int.TryParse(values.FirstOrDefault(), out var parsed))
-            {
-                eresult = parsed;
-            }
-            else if (!response.IsSuccessStatusCode)
-            {
-                // No eresult header and a non-2xx HTTP status.
-                eresult = -1;
-            }
-
-            // The body is read before the result check, and it is returned only when the eresult
-            // is OK.
-            var bytes = await response.Content.ReadAsByteArrayAsync(cancellationToken);
-
-            if (eresult != EResultOk)
-            {
-                string? message = null;
-                if (response.Headers.TryGetValues("x-error_message", out var msgValues))
-                {
-                    message = msgValues.FirstOrDefault();
-                }
-                // The server's x-error_message text is included when present; otherwise only the
-                // numeric result is shown.
-                throw new SteamQrAuthException(string.IsNullOrWhiteSpace(message)
-                    ? Loc.Tf("Qr_Error_Failed_Format", eresult)
-                    : Loc.Tf("Qr_Error_FailedMsg_Format", eresult, message));
-            }
-
-            return bytes;
+            // The server's x-error_message text is included when present; otherwise only the
+            // numeric result is shown.
+            throw new SteamQrAuthException(string.IsNullOrWhiteSpace(response.ErrorMessage)
+                ? Loc.Tf("Qr_Error_Failed_Format", response.EResult)
+                : Loc.Tf("Qr_Error_FailedMsg_Format", response.EResult, response.ErrorMessage));
         }
+
+        return response.Body;
     }
 }
