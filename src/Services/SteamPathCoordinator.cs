@@ -13,16 +13,7 @@ internal sealed record SteamPaths(string InstallPath, string ConfigDirectory, st
 /// </summary>
 internal static class SteamPathCoordinator
 {
-    public static string? TryResolveInstallPath()
-    {
-        var configured = AppState.SettingsService.Load().SteamInstallPath;
-        if (!string.IsNullOrWhiteSpace(configured) && Directory.Exists(configured.Trim()))
-        {
-            return configured.Trim();
-        }
-
-        return FindInstalled();
-    }
+    public static string? TryResolveInstallPath() => Configured(AppState.SettingsService.Load()) ?? FindInstalled();
 
     public static SteamPaths ResolvePathsOrThrow()
     {
@@ -40,7 +31,7 @@ internal static class SteamPathCoordinator
     public static Task<bool> EnsureResolvedAsync() => Task.Run(() =>
     {
         var settings = AppState.SettingsService.Load();
-        if (!string.IsNullOrWhiteSpace(settings.SteamInstallPath) && Directory.Exists(settings.SteamInstallPath.Trim()))
+        if (Configured(settings) is not null)
         {
             return true;
         }
@@ -55,6 +46,12 @@ internal static class SteamPathCoordinator
         AppState.SettingsService.Save(settings);
         return true;
     });
+
+    // The settings' install path when that folder exists.
+    private static string? Configured(AppSettings settings) =>
+        !string.IsNullOrWhiteSpace(settings.SteamInstallPath) && Directory.Exists(settings.SteamInstallPath.Trim())
+            ? settings.SteamInstallPath.Trim()
+            : null;
 
     private static string? FindInstalled()
     {
