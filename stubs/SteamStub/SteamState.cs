@@ -74,8 +74,8 @@ public sealed class SteamState
         return new string(code);
     }
 
-    // GetPasswordRSAPublicKey: 1 account name → 1 modulus hex, 2 exponent hex, 3 timestamp.
-    public byte[] PublicKey(Dictionary<int, object> input)
+    // GetPasswordRSAPublicKey (one key for every account) → 1 modulus hex, 2 exponent hex, 3 timestamp.
+    public byte[] PublicKey()
     {
         var key = _rsa.ExportParameters(false);
         return Proto.Write(o =>
@@ -145,7 +145,7 @@ public sealed class SteamState
     }
 
     // BeginAuthSessionViaQR → 1 client id, 2 challenge URL, 3 request id, 4 poll interval (float), 5 allowed confirmation.
-    public byte[] BeginQr(Dictionary<int, object> input, string origin)
+    public byte[] BeginQr(string origin)
     {
         var session = NewSession(null);
         Console.WriteLine($"[steam-stub] QR {session.Challenge}: approve with POST {origin}/stub/qr/approve?challenge={Uri.EscapeDataString(session.Challenge)}&account=<name>");

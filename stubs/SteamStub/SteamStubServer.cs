@@ -32,23 +32,19 @@ public static class SteamStubServer
             var encoded = HttpMethods.IsGet(ctx.Request.Method)
                 ? ctx.Request.Query["input_protobuf_encoded"].ToString()
                 : ctx.Request.HasFormContentType ? (await ctx.Request.ReadFormAsync())["input_protobuf_encoded"].ToString() : "";
-            byte[] output;
+            byte[]? output;
             try
             {
                 var input = Proto.Read(Convert.FromBase64String(encoded));
                 output = method switch
                 {
-                    "GetPasswordRSAPublicKey" => state.PublicKey(input),
+                    "GetPasswordRSAPublicKey" => state.PublicKey(),
                     "BeginAuthSessionViaCredentials" => state.BeginCredentials(input),
                     "UpdateAuthSessionWithSteamGuardCode" => state.GuardCode(input),
-                    "BeginAuthSessionViaQR" => state.BeginQr(input, $"{ctx.Request.Scheme}://{ctx.Request.Host}"),
+                    "BeginAuthSessionViaQR" => state.BeginQr($"{ctx.Request.Scheme}://{ctx.Request.Host}"),
                     "PollAuthSessionStatus" => state.Poll(input),
-                    _ => throw new SteamError(0, "")
+                    _ => null
                 };
-            }
-            catch (SteamError e) when (e.EResult == 0)
-            {
-                return Results.NotFound();
             }
             catch (Exception e) when (e is SteamError or FormatException or InvalidProtocolBufferException)
             {
@@ -57,6 +53,7 @@ public static class SteamStubServer
                 return Results.Bytes([], "application/octet-stream");
             }
 
+            if (output is null) return Results.NotFound();
             ctx.Response.Headers["x-eresult"] = "1";
             return Results.Bytes(output, "application/octet-stream");
         });
