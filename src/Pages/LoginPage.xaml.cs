@@ -19,6 +19,8 @@ public sealed partial class LoginPage : Page
     public LoginPage()
     {
         InitializeComponent();
+        // Kept, so what the history page filled in is there when the page is opened again.
+        NavigationCacheMode = Microsoft.UI.Xaml.Navigation.NavigationCacheMode.Required;
         AppState.LoginPage = this;
     }
 

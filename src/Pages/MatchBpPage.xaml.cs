@@ -142,8 +142,10 @@ public sealed partial class MatchBpPage : Page, INotifyPropertyChanged
         client.ConnectionChanged += OnStompConnectionChanged;
         client.Start(_apiBaseUrl, _matchId, _token);
         _stomp = client;
-        // Presence goes with the subscription: on here, off in StopStomp.
-        _ = _api.UpdateMatchBpPresenceAsync(_apiBaseUrl, _token, _matchId, connected: true);
+        // Presence goes with the subscription: on here, off in StopStomp. The state it returns is
+        // bound like a pushed one, since a start it causes may be pushed before the subscription is up.
+        _ = _api.UpdateMatchBpPresenceAsync(_apiBaseUrl, _token, _matchId, connected: true)
+            .ContinueWith(t => OnStompStateReceived(t.Result), TaskContinuationOptions.OnlyOnRanToCompletion);
     }
 
     /// <summary>

@@ -59,7 +59,7 @@ internal sealed class SteamCmClient(HttpClient http) : IAsyncDisposable
         var body = SteamProtoWriter.Build(w =>
         {
             w.WriteUInt32(1, ProtocolVersion);
-            w.WriteString(2, refreshToken);
+            w.WriteString(108, refreshToken); // access_token
         });
         var message = new byte[8 + header.Length + body.Length];
         BinaryPrimitives.WriteUInt32LittleEndian(message, EMsgClientLogon | ProtoFlag);

@@ -4,21 +4,17 @@ using System.Text.RegularExpressions;
 namespace OpenSteam.Services;
 
 /// <summary>An account listed in the Steam install's config/loginusers.vdf.</summary>
-internal sealed record SteamLoginUser(string SteamId, string AccountName, string? PersonaName);
+internal sealed record SteamLoginUser(string SteamId, string AccountName, string? PersonaName, string? Timestamp = null);
 
 /// <summary>读 Steam 安装目录里的配置（KeyValues 文本格式的 .vdf）。</summary>
 internal sealed partial class SteamConfigService
 {
     /// <summary>
-    /// The account marked MostRecent, else the one with the newest Timestamp; null when the file
-    /// is missing or lists no account.
+    /// The account marked MostRecent; null when none is, or the file is missing.
     /// </summary>
     public SteamLoginUser? TryGetActiveLoginAccount(SteamPaths paths)
     {
-        var active = Read(paths)
-            .OrderByDescending(u => u.Values.GetValueOrDefault("mostrecent") == "1")
-            .ThenByDescending(u => long.TryParse(u.Values.GetValueOrDefault("timestamp"), out var t) ? t : 0)
-            .FirstOrDefault();
+        var active = Read(paths).FirstOrDefault(u => u.Values.GetValueOrDefault("mostrecent") == "1");
         return active is null
             ? null
             : new SteamLoginUser(active.Key, active.Values.GetValueOrDefault("accountname") ?? "", active.Values.GetValueOrDefault("personaname"));
@@ -26,7 +22,7 @@ internal sealed partial class SteamConfigService
 
     /// <summary>Every account the file lists, in its order.</summary>
     public IReadOnlyList<SteamLoginUser> ReadLoginUsers(SteamPaths paths) =>
-        Read(paths).Select(b => new SteamLoginUser(b.Key, b.Values.GetValueOrDefault("accountname") ?? "", b.Values.GetValueOrDefault("personaname"))).ToList();
+        Read(paths).Select(b => new SteamLoginUser(b.Key, b.Values.GetValueOrDefault("accountname") ?? "", b.Values.GetValueOrDefault("personaname"), b.Values.GetValueOrDefault("timestamp"))).ToList();
 
     private static List<Block> Read(SteamPaths paths) =>
         File.Exists(paths.LoginUsersFile) ? ReadBlocks(File.ReadAllText(paths.LoginUsersFile)) : [];

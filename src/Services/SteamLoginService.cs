@@ -98,16 +98,17 @@ internal sealed class SteamLoginService
     private static void WriteLoginUser(SteamPaths paths, string steamId, string accountName, string? personaName)
     {
         var builder = new StringBuilder("\"users\"\n{\n");
-        void Append(string id, string account, string? persona, bool recent) =>
+        void Append(string id, string account, string? persona, bool recent, string? timestamp) =>
             builder.Append($"\t\"{id}\"\n\t{{\n\t\t\"AccountName\"\t\t\"{account}\"\n\t\t\"PersonaName\"\t\t\"{persona ?? account}\"\n" +
                            $"\t\t\"RememberPassword\"\t\t\"1\"\n\t\t\"MostRecent\"\t\t\"{(recent ? 1 : 0)}\"\n" +
-                           $"\t\t\"AllowAutoLogin\"\t\t\"{(recent ? 1 : 0)}\"\n\t\t\"Timestamp\"\t\t\"{DateTimeOffset.UtcNow.ToUnixTimeSeconds()}\"\n\t}}\n");
-        foreach (var user in new SteamConfigService().ReadLoginUsers(paths).Where(u => u.SteamId != steamId))
+                           $"\t\t\"AllowAutoLogin\"\t\t\"{(recent ? 1 : 0)}\"\n\t\t\"Timestamp\"\t\t\"{timestamp ?? DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString()}\"\n\t}}\n");
+        var users = new SteamConfigService().ReadLoginUsers(paths);
+        foreach (var user in users.Where(u => u.SteamId != steamId))
         {
-            Append(user.SteamId, user.AccountName, user.PersonaName, false);
+            Append(user.SteamId, user.AccountName, user.PersonaName, false, user.Timestamp);
         }
 
-        Append(steamId, accountName, personaName, true);
+        Append(steamId, accountName, personaName ?? users.FirstOrDefault(u => u.SteamId == steamId)?.PersonaName, true, null);
         Directory.CreateDirectory(paths.ConfigDirectory);
         File.WriteAllText(paths.LoginUsersFile, builder.Append("}\n").ToString());
     }

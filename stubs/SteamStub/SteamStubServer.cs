@@ -116,7 +116,7 @@ public static class SteamStubServer
 
             var headerLength = (int)BinaryPrimitives.ReadUInt32LittleEndian(buffer.AsSpan(4));
             var steamId = Proto.Number(Proto.Read(buffer[8..(8 + headerLength)]), 1);
-            var eresult = state.CheckLogOn(steamId, Proto.Text(Proto.Read(buffer[(8 + headerLength)..count]), 2));
+            var eresult = state.CheckLogOn(steamId, Proto.Text(Proto.Read(buffer[(8 + headerLength)..count]), 108)); // access_token
             var header = Proto.Write(o => { o.WriteTag(1, WireFormat.WireType.Fixed64); o.WriteFixed64(steamId); });
             var body = Proto.Write(o => o.Varint(1, (ulong)eresult));
             var reply = new byte[8 + header.Length + body.Length];

@@ -74,6 +74,7 @@ public sealed class MatchBpTests : IAsyncLifetime
         var state = await _api.UpdateMatchBpPresenceAsync(_base, _tokenB, MatchId, connected: true);
         Assert.Equal("waiting", (await Next(_pushed)).Status);
         Assert.Equal("running", (await Next(_pushed)).Status);
+        Assert.Equal("running", state.Status); // what the page binds before its subscription is up
         return state;
     }
 

@@ -190,7 +190,7 @@ public sealed class PortalAccountTests : IAsyncLifetime
         var profile = await Auth.RefreshProfileAsync();
         Assert.True(profile.IsCaptain);
         Assert.True(Uri.IsWellFormedUriString(profile.Avatar, UriKind.Absolute));
-        Assert.Equal("Nova Esports", (await _api.GetPublicTeamAsync(_url, profile.TeamId!)).Name);
+        Assert.Equal("Nova电竞", (await _api.GetPublicTeamAsync(_url, profile.TeamId!)).Name);
         Assert.Equal("Aster", (await _api.GetPublicPlayerAsync(_url, profile.Id!))!.Nickname);
         Assert.NotEmpty(await _api.GetMyMatchesAsync(_url, Token!));
         Assert.NotEmpty((await _api.GetBootstrapAsync(_url)).Teams);
@@ -319,6 +319,7 @@ public sealed class PortalAccountTests : IAsyncLifetime
         await SignInAsync(Aster);
         var me = await Auth.RefreshProfileAsync();
         var team = await _api.GetManagedTeamAsync(_url, Token!, me.TeamId!);
+        Assert.Null(TeamFormValidator.Validate(team.Name, team.Tag, team.Contact)); // the seeded team can be saved unchanged
 
         var logoFile = Path.Combine(DataDir, "new-logo.png");
         File.WriteAllBytes(logoFile, Png.Encode(8, 8, (_, _) => 0xCC3366FF));

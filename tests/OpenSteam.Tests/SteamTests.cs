@@ -81,9 +81,9 @@ public sealed class SteamTests : IAsyncLifetime
         Assert.True(session.HasLocalAccount);
         Assert.Equal((AsterId, "aster_cs", "Aster"), (session.SteamId, session.AccountName, session.PersonaName));
 
-        // Without a MostRecent account the newest Timestamp is the one.
+        // Without a MostRecent account none is active, however new its Timestamp.
         File.WriteAllText(LoginUsers, File.ReadAllText(LoginUsers).Replace("\"MostRecent\"\t\t\"1\"", "\"MostRecent\"\t\t\"0\""));
-        Assert.Equal(OtherId, new SteamLocalSessionService().Detect().SteamId);
+        Assert.False(new SteamLocalSessionService().Detect().HasLocalAccount);
 
         File.Delete(LoginUsers);
         Assert.False(new SteamLocalSessionService().Detect().HasLocalAccount);
@@ -102,10 +102,12 @@ public sealed class SteamTests : IAsyncLifetime
 
         Assert.Single(shown);
         Assert.Equal(("haze_cs", HazeId), (result.AccountName, result.SteamId));
-        // The client now signs in with haze; the accounts it listed stay, no longer MostRecent.
+        // The client now signs in with haze; the accounts it listed stay as they were, no longer MostRecent.
         var session = new SteamLocalSessionService().Detect();
         Assert.Equal((HazeId, "haze_cs"), (session.SteamId, session.AccountName));
-        Assert.Equal(3, new SteamConfigService().ReadLoginUsers(SteamPathCoordinator.ResolvePathsOrThrow()).Count);
+        var users = new SteamConfigService().ReadLoginUsers(SteamPathCoordinator.ResolvePathsOrThrow());
+        Assert.Equal(3, users.Count);
+        Assert.Equal(("Other", "1700000500"), (users[0].PersonaName, users[0].Timestamp));
         Assert.Equal(HazeId, Assert.Single(AppState.HistoryAccounts).SteamId);
     }
 
@@ -140,7 +142,9 @@ public sealed class SteamTests : IAsyncLifetime
     {
         await PasswordAsync("aster_cs", "aster-pass");
         var saved = Assert.Single(AppState.HistoryAccounts);
-        var result = await _auth.QuickLoginDetectedAccountAsync(new SteamLocalSessionService().Detect(), false, null, CancellationToken.None);
+        var detected = new SteamLocalSessionService().Detect();
+        Assert.Equal("Aster", detected.PersonaName); // the name the file held stays
+        var result = await _auth.QuickLoginDetectedAccountAsync(detected, false, null, CancellationToken.None);
         Assert.Equal(AsterId, result.SteamId);
 
         Stub.Revoke(saved.EyaToken);
@@ -170,6 +174,7 @@ public sealed class SteamTests : IAsyncLifetime
         var text = File.ReadAllText(LoginUsers);
         Assert.DoesNotContain("\"MostRecent\"\t\t\"1\"", text);
         Assert.DoesNotContain("\"AllowAutoLogin\"\t\t\"1\"", text);
+        Assert.False(new SteamLocalSessionService().Detect().HasLocalAccount); // so the sign-in panel shows again
     }
 
     [Fact]
