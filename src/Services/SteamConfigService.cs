@@ -15,14 +15,15 @@ internal sealed partial class SteamConfigService
     public SteamLoginUser? TryGetActiveLoginAccount(SteamPaths paths)
     {
         var active = Read(paths).FirstOrDefault(u => u.Values.GetValueOrDefault("mostrecent") == "1");
-        return active is null
-            ? null
-            : new SteamLoginUser(active.Key, active.Values.GetValueOrDefault("accountname") ?? "", active.Values.GetValueOrDefault("personaname"));
+        return active is null ? null : ToUser(active);
     }
 
     /// <summary>Every account the file lists, in its order.</summary>
     public IReadOnlyList<SteamLoginUser> ReadLoginUsers(SteamPaths paths) =>
-        Read(paths).Select(b => new SteamLoginUser(b.Key, b.Values.GetValueOrDefault("accountname") ?? "", b.Values.GetValueOrDefault("personaname"), b.Values.GetValueOrDefault("timestamp"))).ToList();
+        Read(paths).Select(ToUser).ToList();
+
+    private static SteamLoginUser ToUser(Block b) =>
+        new(b.Key, b.Values.GetValueOrDefault("accountname") ?? "", b.Values.GetValueOrDefault("personaname"), b.Values.GetValueOrDefault("timestamp"));
 
     private static List<Block> Read(SteamPaths paths) =>
         File.Exists(paths.LoginUsersFile) ? ReadBlocks(File.ReadAllText(paths.LoginUsersFile)) : [];
