@@ -203,6 +203,9 @@ internal sealed class SliderCaptchaDialog
         _contentGrid!.Visibility = Visibility.Collapsed;
         _errorText!.Visibility = Visibility.Collapsed;
         _tipText!.Visibility = Visibility.Collapsed;
+        _backgroundImage!.Source = null;
+        _templateImage!.Source = null;
+        _sliderTrack!.Visibility = Visibility.Collapsed;
         ResetSlider();
 
         try
@@ -210,15 +213,18 @@ internal sealed class SliderCaptchaDialog
             _captchaData = await _loadCaptchaAsync();
             await ApplyCaptchaAsync(_captchaData!);
             _loadingRing.Visibility = Visibility.Collapsed;
+            _sliderTrack.Visibility = Visibility.Visible;
             _contentGrid.Visibility = Visibility.Visible;
         }
         catch (Exception ex)
         {
             // A failed fetch, bad base64 or image decode error lands here. The exception text is
-            // shown and the content stays hidden until a refresh succeeds.
+            // shown beside the refresh button, and the puzzle and slider stay hidden until a
+            // refresh succeeds.
             _loadingRing.Visibility = Visibility.Collapsed;
             _errorText.Text = ex.Message;
             _errorText.Visibility = Visibility.Visible;
+            _contentGrid.Visibility = Visibility.Visible;
         }
     }
 
