@@ -25,8 +25,8 @@ public sealed partial class MyMatchesPage : Page, INotifyPropertyChanged
     public MyMatchesPage()
     {
         InitializeComponent();
-        Loc.LanguageChanged += OnLanguageChanged;
         Loaded += OnLoaded;
+        Unloaded += OnUnloaded;
     }
 
     public event PropertyChangedEventHandler? PropertyChanged;
@@ -47,12 +47,20 @@ public sealed partial class MyMatchesPage : Page, INotifyPropertyChanged
 
     private async void OnLoaded(object sender, RoutedEventArgs e)
     {
+        Loc.LanguageChanged -= OnLanguageChanged;
+        Loc.LanguageChanged += OnLanguageChanged;
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Strings)));
         // Keeps the chip callback from filtering while the chips are first bound, before any
         // matches are loaded.
         _suppressFilter = true;
         BindStatusFilterChips();
         _suppressFilter = false;
         await LoadAsync();
+    }
+
+    private void OnUnloaded(object sender, RoutedEventArgs e)
+    {
+        Loc.LanguageChanged -= OnLanguageChanged;
     }
 
     private void BindStatusFilterChips()
