@@ -148,6 +148,8 @@ public sealed partial class RegisterPage : Page, INotifyPropertyChanged
         {
             _selectedTournamentId = tournamentId;
             await RefreshRegistrationStatusAsync();
+            if (!string.Equals(_selectedTournamentId, tournamentId, StringComparison.Ordinal))
+                return;
             if (_regStatus is "pending" or "approved" or "rejected")
                 SetStep(3);
             else
@@ -173,7 +175,8 @@ public sealed partial class RegisterPage : Page, INotifyPropertyChanged
         _rejectReason = null;
         var settings = AppState.SettingsService.Load();
         var token = settings.JalvavoPortalToken?.Trim();
-        if (string.IsNullOrWhiteSpace(token) || string.IsNullOrWhiteSpace(_selectedTournamentId))
+        var tournamentId = _selectedTournamentId;
+        if (string.IsNullOrWhiteSpace(token) || string.IsNullOrWhiteSpace(tournamentId))
         {
             BindStepUi();
             return;
@@ -183,13 +186,17 @@ public sealed partial class RegisterPage : Page, INotifyPropertyChanged
         {
             if (AppState.PortalAuthService.CurrentUser is null)
                 await AppState.PortalAuthService.RefreshProfileAsync();
-            var registration = await _api.GetTournamentRegistrationAsync(_apiBaseUrl, token, _selectedTournamentId);
+            var registration = await _api.GetTournamentRegistrationAsync(_apiBaseUrl, token, tournamentId);
+            if (!string.Equals(tournamentId, _selectedTournamentId, StringComparison.Ordinal))
+                return;
             _regStatus = string.IsNullOrWhiteSpace(registration?.Status) ? "none" : registration.Status!;
             _rejectReason = registration?.RejectReason;
         }
         catch (Exception ex)
         {
             AppLog.Warn("加载报名状态失败：" + ex.Message);
+            if (!string.Equals(tournamentId, _selectedTournamentId, StringComparison.Ordinal))
+                return;
             _regStatus = "none";
             _rejectReason = null;
         }
