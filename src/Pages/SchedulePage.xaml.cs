@@ -281,6 +281,7 @@ public sealed partial class SchedulePage : Page, INotifyPropertyChanged
     /// </summary>
     private async Task LoadBracketAsync(string tournamentId)
     {
+        var token = _loadToken;
         try
         {
             var bracketTask = _api.GetBracketAsync(_apiBaseUrl, tournamentId);
@@ -300,10 +301,20 @@ public sealed partial class SchedulePage : Page, INotifyPropertyChanged
                 .GroupBy(m => m.Id!, StringComparer.OrdinalIgnoreCase)
                 .ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
 
+            if (token != _loadToken)
+            {
+                return;
+            }
+
             _dispatcherQueue.TryEnqueue(() => BindBracket(rounds, matches));
         }
         catch (Exception ex)
         {
+            if (token != _loadToken)
+            {
+                return;
+            }
+
             AppLog.Warn("加载赛程对阵失败：" + ex.Message);
             _dispatcherQueue.TryEnqueue(ClearBracket);
         }
