@@ -79,7 +79,7 @@ internal static class ArenaWebView
     /// </summary>
     private static Color ThemeSurfaceColor()
     {
-        var resolved = Application.Current.Resources["ArenaSurfaceColor"];
+        Application.Current.Resources.TryGetValue("ArenaSurfaceColor", out var resolved);
         return resolved is Color color ? color : Color.FromArgb(0xE6, 0x12, 0x18, 0x22);
     }
 }
