@@ -197,6 +197,12 @@ internal sealed class CameraService : IAsyncDisposable
     {
         await StopSoftwarePreviewAsync();
 
+        if (_mediaCapture is not null)
+        {
+            _mediaCapture.Dispose();
+            _mediaCapture = null;
+        }
+
         // The dispatcher is taken from the calling thread, so this must be called on the UI
         // thread. Otherwise the dispatcher is null and the frame handler ignores every frame.
         _previewDispatcher = DispatcherQueue.GetForCurrentThread();
