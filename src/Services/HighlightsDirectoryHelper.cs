@@ -44,8 +44,8 @@ internal static class HighlightsDirectoryHelper
             try
             {
                 var name = process.ProcessName;
-                // Every git process is killed whatever its path. Python is killed only when its
-                // module path names the engine or maker folder.
+                // Git and Python are killed only when their module path names the engine or maker
+                // folder.
                 if (!name.Equals("git", StringComparison.OrdinalIgnoreCase)
                     && !name.Equals("python", StringComparison.OrdinalIgnoreCase)
                     && !name.Equals("python3", StringComparison.OrdinalIgnoreCase))
@@ -54,8 +54,7 @@ internal static class HighlightsDirectoryHelper
                 // Reading MainModule can throw for processes the app cannot access; the catch
                 // below skips them.
                 var modulePath = process.MainModule?.FileName ?? "";
-                if (name.Equals("git", StringComparison.OrdinalIgnoreCase)
-                    || modulePath.Contains("highlights-engine", StringComparison.OrdinalIgnoreCase)
+                if (modulePath.Contains("highlights-engine", StringComparison.OrdinalIgnoreCase)
                     || modulePath.Contains("cs2-highlights-maker", StringComparison.OrdinalIgnoreCase))
                 {
                     process.Kill(entireProcessTree: true);
