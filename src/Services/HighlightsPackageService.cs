@@ -34,7 +34,7 @@ internal static class HighlightsPackageService
             return false;
         }
 
-        Directory.Delete(root, recursive: true);
+        HighlightsDirectoryHelper.ForceDeleteDirectory(root);
         AppLog.Info("已卸载本机集锦引擎：" + root);
         return true;
     }
@@ -257,6 +257,7 @@ internal static class HighlightsPackageService
 
             var preservedTools = Path.Combine(Path.GetTempPath(), "jalvavo-hl-tools-" + Guid.NewGuid().ToString("n"));
             var preservedConfig = Path.Combine(Path.GetTempPath(), "jalvavo-hl-config-" + Guid.NewGuid().ToString("n"));
+            var completed = false;
 
             try
             {
@@ -294,17 +295,24 @@ internal static class HighlightsPackageService
                 {
                     File.Copy(preservedConfigPath, Path.Combine(installRoot, "config.ps1"), overwrite: true);
                 }
+
+                completed = true;
             }
             finally
             {
+                if (!completed)
+                {
+                    AppLog.Warn("集锦引擎更新未完成，已保留原 tools/config 副本：" + preservedTools + " ; " + preservedConfig);
+                }
+
                 try
                 {
-                    if (Directory.Exists(preservedTools))
+                    if (completed && Directory.Exists(preservedTools))
                     {
-                        Directory.Delete(preservedTools, recursive: true);
+                        HighlightsDirectoryHelper.ForceDeleteDirectory(preservedTools);
                     }
 
-                    if (Directory.Exists(preservedConfig))
+                    if (completed && Directory.Exists(preservedConfig))
                     {
                         Directory.Delete(preservedConfig, recursive: true);
                     }
