@@ -91,14 +91,23 @@ public sealed class PortalAccountTests : IAsyncLifetime
             Assert.True(await Auth.TryRestoreSessionAsync());
             Assert.Equal("Aster", Auth.CurrentUser!.Nickname);
 
+            // Offline at start (nothing listens on port 1): the restore fails but keeps the token.
+            var settings = AppState.SettingsService.Load();
+            settings.JalvavoApiBaseUrl = "http://127.0.0.1:1";
+            AppState.SettingsService.Save(settings);
+            Assert.False(await Auth.TryRestoreSessionAsync());
             var token = Token;
+            Assert.NotNull(token);
+            settings.JalvavoApiBaseUrl = _url;
+            AppState.SettingsService.Save(settings);
+
             await Auth.LogoutAsync();
             Assert.Equal(1, loggedOut);
             Assert.Null(Token);
             Assert.False(await Auth.TryRestoreSessionAsync());
 
             // The portal forgot the token at logout: a restore with it fails and clears it.
-            var settings = AppState.SettingsService.Load();
+            settings = AppState.SettingsService.Load();
             settings.JalvavoPortalToken = token;
             AppState.SettingsService.Save(settings);
             Assert.False(await Auth.TryRestoreSessionAsync());
