@@ -250,8 +250,8 @@ internal sealed class SteamLocalSessionService
         string? steamId,
         CancellationToken cancellationToken)
     {
-        // Cancellation is not caught and reaches the caller; any other failure, including a
-        // non-success status or malformed XML, is logged and gives null.
+        // Caller cancellation is not caught and reaches the caller; any other failure, including a
+        // timeout, a non-success status or malformed XML, is logged and gives null.
         try
         {
             // The nc query value changes on every call, so each request URL is unique and no
@@ -275,7 +275,7 @@ internal sealed class SteamLocalSessionService
             var personaName = root.Element("steamID")?.Value;
             return (personaName, avatarUrl);
         }
-        catch (Exception exception) when (exception is not OperationCanceledException)
+        catch (Exception exception) when (exception is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
         {
             AppLog.Warn($"抓取当前 Steam 资料失败（{steamId}）：{exception.Message}");
             return null;
