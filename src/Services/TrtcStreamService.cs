@@ -51,8 +51,33 @@ internal sealed class TrtcStreamService : IAsyncDisposable
             throw new InvalidOperationException(Localization.Loc.T("Trtc_Error_SdkNotInstalled"));
         }
 
-        await publisher.EnterRoomAsync(credentials, encode, cancellationToken);
-        publisher.StartLocalPreview(previewImage, cameraDeviceId, cameraName);
+        try
+        {
+            await publisher.EnterRoomAsync(credentials, encode, cancellationToken);
+            publisher.StartLocalPreview(previewImage, cameraDeviceId, cameraName);
+        }
+        catch
+        {
+            try
+            {
+                await publisher.LeaveRoomAsync();
+            }
+            catch (Exception ex)
+            {
+                AppLog.Warn("离开 TRTC 房间失败：" + ex.Message);
+            }
+
+            try
+            {
+                await publisher.DisposeAsync();
+            }
+            catch (Exception ex)
+            {
+                AppLog.Warn("离开 TRTC 房间失败：" + ex.Message);
+            }
+
+            throw;
+        }
 
         // State is published only after the room is entered and preview is running; a failure
         // above leaves IsStreaming false.
