@@ -18,7 +18,8 @@ public sealed partial class CreateTeamPage : Page, INotifyPropertyChanged
     public CreateTeamPage()
     {
         InitializeComponent();
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
         LogoHintText.Text = Loc.T("Team_Logo_Optional");
     }
 

@@ -43,7 +43,8 @@ public sealed partial class DataCenterPage : INotifyPropertyChanged
         InitializeComponent();
         // The handler may be raised off the UI thread, so OnLanguageChanged marshals the
         // notification.
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
         // Bound once here so the sort chips exist before any map load reads their selected key.
         BindMapSortChips();
     }

@@ -29,7 +29,8 @@ public sealed partial class DirectorAssistantPage : Page, INotifyPropertyChanged
         _highlightsPollTimer = _dispatcherQueue.CreateTimer();
         _highlightsPollTimer.Interval = TimeSpan.FromSeconds(1);
         _highlightsPollTimer.Tick += OnHighlightsPollTick;
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
         Loaded += OnLoaded;
         Unloaded += OnUnloaded;
     }

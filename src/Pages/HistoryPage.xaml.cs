@@ -17,9 +17,12 @@ public sealed partial class HistoryPage : Page, INotifyPropertyChanged
     public HistoryPage()
     {
         InitializeComponent();
-        AppState.HistoryChanged += OnHistoryChanged;
-        AppState.BusyChanged += OnBusyChanged;
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => AppState.HistoryChanged += OnHistoryChanged;
+        Unloaded += (_, _) => AppState.HistoryChanged -= OnHistoryChanged;
+        Loaded += (_, _) => AppState.BusyChanged += OnBusyChanged;
+        Unloaded += (_, _) => AppState.BusyChanged -= OnBusyChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
         Reload();
     }
     public event PropertyChangedEventHandler? PropertyChanged;

@@ -37,7 +37,8 @@ namespace OpenSteam.Pages
         public HomePage()
         {
             InitializeComponent();
-            Loc.LanguageChanged += OnLanguageChanged;
+            Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+            Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
             // The timer comes from the UI dispatcher, so AdvanceBanner runs on the UI thread every
             // 5 seconds while the page is loaded.
             _bannerTimer = _dispatcherQueue.CreateTimer();

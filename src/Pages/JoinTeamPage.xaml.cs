@@ -21,7 +21,8 @@ public sealed partial class JoinTeamPage : Page, INotifyPropertyChanged
     public JoinTeamPage()
     {
         this.InitializeComponent();
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
     }
 
     internal LocalizedStrings Strings => Loc.Strings;

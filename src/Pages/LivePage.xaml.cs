@@ -24,7 +24,8 @@ public sealed partial class LivePage : Page, INotifyPropertyChanged
     public LivePage()
     {
         InitializeComponent();
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
         EnsureLiveWrapAttached();
     }
 

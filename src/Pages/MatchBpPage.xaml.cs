@@ -55,7 +55,8 @@ public sealed partial class MatchBpPage : Page, INotifyPropertyChanged
         // the real second boundary.
         _countdownTimer.Interval = TimeSpan.FromMilliseconds(250);
         _countdownTimer.Tick += (_, _) => UpdateCountdown();
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
         Unloaded += OnUnloaded;
     }
 

@@ -23,7 +23,8 @@ public sealed partial class MatchDetailPage : Page, INotifyPropertyChanged
     public MatchDetailPage()
     {
         InitializeComponent();
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
     }
 
     public event PropertyChangedEventHandler? PropertyChanged;

@@ -42,9 +42,12 @@ public sealed partial class MySteamPage : Page, INotifyPropertyChanged
     public MySteamPage()
     {
         InitializeComponent();
-        AppState.BusyChanged += OnBusyChanged;
-        AppState.HistoryChanged += OnHistoryChanged;
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => AppState.BusyChanged += OnBusyChanged;
+        Unloaded += (_, _) => AppState.BusyChanged -= OnBusyChanged;
+        Loaded += (_, _) => AppState.HistoryChanged += OnHistoryChanged;
+        Unloaded += (_, _) => AppState.HistoryChanged -= OnHistoryChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
         _pollTimer = _dispatcherQueue.CreateTimer();
         _pollTimer.Interval = TimeSpan.FromSeconds(5);
         // Polls every 5 seconds while the page is loaded (started in OnLoaded, stopped in

@@ -24,7 +24,8 @@ public sealed partial class NewsDetailPage : Page, INotifyPropertyChanged
     public NewsDetailPage()
     {
         InitializeComponent();
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
     }
 
     public event PropertyChangedEventHandler? PropertyChanged;

@@ -22,7 +22,8 @@ public sealed partial class NewsPage : Page, INotifyPropertyChanged
     public NewsPage()
     {
         InitializeComponent();
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
     }
 
     public event PropertyChangedEventHandler? PropertyChanged;

@@ -58,7 +58,8 @@ public sealed partial class PlayerDetailPage : Page, INotifyPropertyChanged
 
         InitializeComponent();
 
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
 
     }
 

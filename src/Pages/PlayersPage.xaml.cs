@@ -24,7 +24,8 @@ public sealed partial class PlayersPage : Page, System.ComponentModel.INotifyPro
     public PlayersPage()
     {
         InitializeComponent();
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
     }
 
     internal LocalizedStrings Strings => Loc.Strings;

@@ -32,7 +32,8 @@ public sealed partial class PortalAuthPage : Page, INotifyPropertyChanged
         InitializeComponent();
         // Raising PropertyChanged for Strings makes every OneWay x:Bind to Strings re-read in the
         // new language.
-        OpenSteam.Localization.Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => OpenSteam.Localization.Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => OpenSteam.Localization.Loc.LanguageChanged -= OnLanguageChanged;
 
         _countdownTimer = DispatcherQueue.CreateTimer();
         _countdownTimer.Interval = TimeSpan.FromSeconds(1);
@@ -48,7 +49,8 @@ public sealed partial class PortalAuthPage : Page, INotifyPropertyChanged
         // fired and not awaited.
         _steamPollTimer.Tick += (_, _) => _ = RefreshSteamSessionAsync();
 
-        AppState.BusyChanged += OnBusyChanged;
+        Loaded += (_, _) => AppState.BusyChanged += OnBusyChanged;
+        Unloaded += (_, _) => AppState.BusyChanged -= OnBusyChanged;
         Loaded += OnLoaded;
         Unloaded += OnUnloaded;
 

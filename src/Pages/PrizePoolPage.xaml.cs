@@ -21,7 +21,8 @@ public sealed partial class PrizePoolPage : Page, INotifyPropertyChanged
     public PrizePoolPage()
     {
         InitializeComponent();
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
     }
 
     public event PropertyChangedEventHandler? PropertyChanged;

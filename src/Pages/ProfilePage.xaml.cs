@@ -47,7 +47,8 @@ public sealed partial class ProfilePage : Page, INotifyPropertyChanged
     public ProfilePage()
     {
         InitializeComponent();
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
         // The timer is created on the page's UI dispatcher, so Tick can update controls directly.
         _bindPhoneCountdownTimer = _dispatcherQueue.CreateTimer();
         _bindPhoneCountdownTimer.Interval = TimeSpan.FromSeconds(1);

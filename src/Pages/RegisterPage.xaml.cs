@@ -37,7 +37,8 @@ public sealed partial class RegisterPage : Page, INotifyPropertyChanged
     public RegisterPage()
     {
         InitializeComponent();
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
         RefreshStepLabels();
     }
 

@@ -47,7 +47,8 @@ public sealed partial class SchedulePage : Page, INotifyPropertyChanged
         InitializeComponent();
         // Raising PropertyChanged for Strings makes every OneWay x:Bind to Strings.Get re-read its
         // text in the new language.
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
     }
 
     public event PropertyChangedEventHandler? PropertyChanged;

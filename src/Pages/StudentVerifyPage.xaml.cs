@@ -25,7 +25,8 @@ public sealed partial class StudentVerifyPage : Page, INotifyPropertyChanged
     public StudentVerifyPage()
     {
         InitializeComponent();
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
     }
 
     internal LocalizedStrings Strings => Loc.Strings;

@@ -37,7 +37,8 @@ public sealed partial class TeamManagePage : Page, INotifyPropertyChanged
     public TeamManagePage()
     {
         InitializeComponent();
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
     }
 
     protected override async void OnNavigatedTo(NavigationEventArgs e)

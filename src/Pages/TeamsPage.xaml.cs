@@ -21,7 +21,8 @@ public sealed partial class TeamsPage : Page, System.ComponentModel.INotifyPrope
     public TeamsPage()
     {
         InitializeComponent();
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
     }
 
     public event System.ComponentModel.PropertyChangedEventHandler? PropertyChanged;

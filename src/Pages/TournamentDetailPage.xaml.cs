@@ -50,7 +50,8 @@ public sealed partial class TournamentDetailPage : Page, System.ComponentModel.I
     public TournamentDetailPage()
     {
         InitializeComponent();
-        Loc.LanguageChanged += OnLanguageChanged;
+        Loaded += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Unloaded += (_, _) => Loc.LanguageChanged -= OnLanguageChanged;
     }
 
     public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;

@@ -25,7 +25,8 @@ namespace OpenSteam.Pages
         public TournamentsPage()
         {
             InitializeComponent();
-            Localization.Loc.LanguageChanged += OnLanguageChanged;
+            Loaded += (_, _) => Localization.Loc.LanguageChanged += OnLanguageChanged;
+            Unloaded += (_, _) => Localization.Loc.LanguageChanged -= OnLanguageChanged;
             Loaded += (_, _) =>
             {
                 // Loaded can fire more than once, so the chips are only built the first time the
