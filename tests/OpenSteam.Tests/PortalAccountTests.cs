@@ -11,7 +11,7 @@ using Xunit;
 
 namespace OpenSteam.Tests;
 
-// Sign-in and account jobs (issue 6), each through PortalAuthService / JalvavoPortalApiClient in the
+// Sign-in and account jobs, each through PortalAuthService / JalvavoPortalApiClient in the
 // order its page calls them, against a fresh portal stand-in on 127.0.0.1:0. PortalAuthService keeps
 // the token in AppState.SettingsService, so the data folder is a temp folder and the API base the
 // stand-in's URL.

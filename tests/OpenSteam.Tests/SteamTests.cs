@@ -9,7 +9,7 @@ using Xunit;
 
 namespace OpenSteam.Tests;
 
-// The local Steam account jobs (issue 8) through SteamAccountAuthCoordinator and SteamLocalSessionService as
+// The local Steam account jobs through SteamAccountAuthCoordinator and SteamLocalSessionService as
 // MySteamPage, PortalAuthPage and HistoryPage call them, against the Steam web API stand-in (SteamWebApiBaseUrl)
 // and a temp folder laid out as a Steam install (SteamInstallPath). The stand-in's accounts: aster_cs (no
 // Steam Guard), blink_cs (e-mailed code), haze_cs (authenticator code).
