@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace OpenSteam.Models;
 
 // Classes under #if DUPLICATE_MODELS stand again, with the members the code reads, in their own
-// files (DataDrivenAppModals.cs, MatchBpDtos.cs, PortalModels.2.cs, PortalUserProfile.cs, ...);
+// files (DataDrivenAppModals.cs, MatchBpDtos.cs, PortalBootstrapModels.cs, PortalUserProfile.cs, ...);
 // those copies are built, these stay unbuilt.
 
 /// <summary>
