@@ -11,7 +11,8 @@ public sealed class SteamAccountHistoryItem
     public string? PersonaName { get; set; }
     public string? AvatarUrl { get; set; }
     /// <summary>The Steam refresh token (a JWT) the account signs in with again.</summary>
-    public string EyaToken { get; set; } = "";
+    [JsonPropertyName("EyaToken")]
+    public string RefreshToken { get; set; } = "";
     public DateTimeOffset LastLoginAt { get; set; }
 
     [JsonIgnore]

@@ -27,13 +27,13 @@ public sealed partial class LoginPage : Page
     internal void LoadHistoryAccount(SteamAccountHistoryItem item)
     {
         AccountNameBox.Text = item.AccountName;
-        TokenBox.Password = item.EyaToken;
+        TokenBox.Password = item.RefreshToken;
     }
 
     internal Task<LoginResult> QuickLoginAsync(string accountName, string token, IProgress<string> progress, CancellationToken cancellationToken) =>
         _auth.LoginWithHistoryAccountAsync(
-            AppState.HistoryAccounts.FirstOrDefault(a => a.EyaToken == token)
-                ?? new SteamAccountHistoryItem { AccountName = accountName, EyaToken = token, SteamId = AppState.JwtTokenService.Inspect(token).SteamId ?? "" },
+            AppState.HistoryAccounts.FirstOrDefault(a => a.RefreshToken == token)
+                ?? new SteamAccountHistoryItem { AccountName = accountName, RefreshToken = token, SteamId = AppState.JwtTokenService.Inspect(token).SteamId ?? "" },
             false, progress, cancellationToken);
 
     private async void LoginButton_Click(object sender, RoutedEventArgs e)

@@ -36,19 +36,19 @@ internal sealed class SteamAccountAuthCoordinator
     public async Task<LoginResult> LoginWithHistoryAccountAsync(
         SteamAccountHistoryItem account, bool launchCs2, IProgress<string>? progress, CancellationToken cancellationToken)
     {
-        if (string.IsNullOrWhiteSpace(account.EyaToken))
+        if (string.IsNullOrWhiteSpace(account.RefreshToken))
         {
             throw new InvalidOperationException(Loc.T("SteamLogin_Error_NoToken"));
         }
 
         progress?.Report(Loc.T("SteamLogin_Progress_Validating"));
-        var validation = await AppState.TokenOnlineValidationService.ValidateAsync(account.EyaToken, cancellationToken);
+        var validation = await AppState.TokenOnlineValidationService.ValidateAsync(account.RefreshToken, cancellationToken);
         if (!validation.IsValid)
         {
             throw new InvalidOperationException(validation.Message);
         }
 
-        return await SignInAsync(new CredentialsAuthResult(account.EyaToken, account.AccountName, account.SteamId),
+        return await SignInAsync(new CredentialsAuthResult(account.RefreshToken, account.AccountName, account.SteamId),
             launchCs2, progress, cancellationToken, account.PersonaName, account.AvatarUrl);
     }
 
@@ -73,7 +73,7 @@ internal sealed class SteamAccountAuthCoordinator
             SteamId = result.SteamId,
             PersonaName = personaName,
             AvatarUrl = avatarUrl,
-            EyaToken = auth.RefreshToken,
+            RefreshToken = auth.RefreshToken,
             LastLoginAt = DateTimeOffset.Now,
         });
         AppState.ReloadHistory(result.SteamId);

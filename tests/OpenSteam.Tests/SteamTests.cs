@@ -116,7 +116,7 @@ public sealed class SteamTests : IAsyncLifetime
     {
         var result = await PasswordAsync("haze_cs", "haze-pass", Stub.DeviceCode("haze_cs"));
         Assert.Equal(HazeId, result.SteamId);
-        Assert.Equal(HazeId, AppState.JwtTokenService.Inspect(Assert.Single(AppState.HistoryAccounts).EyaToken).SteamId);
+        Assert.Equal(HazeId, AppState.JwtTokenService.Inspect(Assert.Single(AppState.HistoryAccounts).RefreshToken).SteamId);
 
         var wrongPassword = await Assert.ThrowsAsync<SteamCredentialsAuthException>(() => PasswordAsync("aster_cs", "nope"));
         Assert.Equal(Loc.T("Creds_Error_InvalidPassword"), wrongPassword.Message);
@@ -147,7 +147,7 @@ public sealed class SteamTests : IAsyncLifetime
         var result = await _auth.QuickLoginDetectedAccountAsync(detected, false, null, CancellationToken.None);
         Assert.Equal(AsterId, result.SteamId);
 
-        Stub.Revoke(saved.EyaToken);
+        Stub.Revoke(saved.RefreshToken);
         var refused = await Assert.ThrowsAsync<InvalidOperationException>(() =>
             _auth.LoginWithHistoryAccountAsync(saved, false, null, CancellationToken.None));
         Assert.Equal(Loc.Tf("Token_Error_Refused_Format", 26), refused.Message);
