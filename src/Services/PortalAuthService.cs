@@ -38,20 +38,18 @@ internal sealed class PortalAuthService
             AppState.SettingsService.Save(settings);
             return true;
         }
-        catch (Exception ex) when (ex is OperationCanceledException || ex is HttpRequestException { StatusCode: null })
-        {
-            // A network error, timeout or cancellation keeps the stored token for the next start.
-            AppLog.Error("恢复 Portal 登录会话失败。", ex);
-            _currentUser = null;
-            return false;
-        }
         catch (Exception ex)
         {
             AppLog.Error("恢复 Portal 登录会话失败。", ex);
+            // A network error, timeout or cancellation keeps the stored token for the next start.
             // Any other failed profile fetch clears the stored token and user fields, so a stale or
             // rejected token is not retried at the next start.
-            ClearSession(settings);
-            AppState.SettingsService.Save(settings);
+            if (ex is not (OperationCanceledException or HttpRequestException { StatusCode: null }))
+            {
+                ClearSession(settings);
+                AppState.SettingsService.Save(settings);
+            }
+
             _currentUser = null;
             return false;
         }

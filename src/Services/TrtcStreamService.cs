@@ -58,15 +58,7 @@ internal sealed class TrtcStreamService : IAsyncDisposable
         }
         catch
         {
-            try
-            {
-                await publisher.LeaveRoomAsync();
-            }
-            catch (Exception ex)
-            {
-                AppLog.Warn("离开 TRTC 房间失败：" + ex.Message);
-            }
-
+            // Disposing a publisher leaves its room, as on the missing-SDK path above.
             try
             {
                 await publisher.DisposeAsync();
