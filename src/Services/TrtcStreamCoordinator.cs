@@ -267,10 +267,10 @@ internal sealed class TrtcStreamCoordinator : IAsyncDisposable
                 matchId,
                 cancellationToken);
         }
-        catch (OperationCanceledException)
+        catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
         {
-            // Cancellation propagates to end the loop; other failures are only logged so a single
-            // portal error does not stop heartbeats.
+            // The stop's cancellation propagates to end the loop; other failures, a request timeout
+            // among them, are only logged so a single portal error does not stop heartbeats.
             throw;
         }
         catch (Exception ex)

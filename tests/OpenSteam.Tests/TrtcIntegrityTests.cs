@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using OpenSteam.Localization;
 using OpenSteam.Models;
 using OpenSteam.Services;
@@ -126,6 +127,34 @@ public sealed class TrtcIntegrityTests : IAsyncLifetime
         // The last good sets stay in use when a later fetch fails; no match id once it is unset.
         Assert.Contains(self, Hits(afterFailedFetch[2]));
         Assert.False(afterFailedFetch[2].TryGetProperty("matchId", out var id) && id.ValueKind != JsonValueKind.Null);
+    }
+
+    // A portal that leaves the signature fetch or the report unanswered past the client's timeout:
+    // a timed-out fetch leaves the lists as they were and the report still goes out; a timed-out
+    // report counts as failed. Neither ends the loop as Stop does.
+    [Theory]
+    [InlineData("GET", "Ok")]
+    [InlineData("POST", "Failed")]
+    public async Task IntegrityProbe_TimedOutRequest_DoesNotEndTheLoop(string unansweredMethod, string status)
+    {
+        await using var portal = WebApplication.Create();
+        portal.Urls.Add("http://127.0.0.1:0");
+        portal.Run(async ctx =>
+        {
+            if (ctx.Request.Method == unansweredMethod) await Task.Delay(Timeout.Infinite, ctx.RequestAborted);
+            await ctx.Response.WriteAsJsonAsync(new { code = 200 });
+        });
+        await portal.StartAsync();
+        EditSettings(s => s.JalvavoApiBaseUrl = portal.BaseUrl());
+        var probe = new IntegrityProbeCoordinator();
+
+        probe.Start();
+        for (var i = 0; i < 600 && probe.LastStatus == "Idle"; i++)
+            await Task.Delay(100);
+        var reached = probe.LastStatus;
+        probe.Stop();
+
+        Assert.Equal(status, reached);
     }
 
     /// <summary>Starts the probe loop, whose first report goes out at once, and stops it once the stand-in holds it.</summary>
